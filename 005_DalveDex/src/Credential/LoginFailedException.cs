@@ -1,0 +1,11 @@
+using System;
+
+namespace DalveDex.Credential
+{
+    public class LoginFailedException : Exception
+    {
+        public LoginFailedException()
+        {
+        }
+    }
+}

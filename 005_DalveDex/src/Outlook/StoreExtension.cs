@@ -1,0 +1,17 @@
+using Microsoft.Office.Interop.Outlook;
+
+namespace DalveDex.Outlook
+{
+    public static class StoreExtension
+    {
+        private static readonly string OfflineDataFileExtension = ".ost";
+
+        public static bool IsOfflineDataFile(this Store store)
+        {
+            var filePath = store.FilePath;
+            // A store with no file path also counts as offline, not only one whose file ends in
+            // .ost. The extension match is case-sensitive.
+            return string.IsNullOrEmpty(filePath) || System.IO.Path.GetExtension(filePath) ==  OfflineDataFileExtension;
+        }
+    }
+}

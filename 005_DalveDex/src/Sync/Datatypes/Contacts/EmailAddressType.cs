@@ -1,0 +1,12 @@
+namespace DalveDex.Sync.Datatypes.Contacts
+{
+    /// <summary>
+    /// Undefined covers addresses with no work or home type.
+    /// </summary>
+    public enum EmailAddressType
+    {
+        Work = 0,
+        Home = 1,
+        Undefined = 2
+    }
+}

@@ -1,0 +1,23 @@
+using System;
+using System.Globalization;
+
+namespace DalveDex.Tracking
+{
+    public class AteClientIdFactory : IClientIdFactory
+    {
+        private readonly Random _random = new Random();
+
+        public string Create()
+        {
+            int randomNumber = _random.Next();
+
+            var value = "SC" + randomNumber.ToString(CultureInfo.InvariantCulture);
+
+            if (value.Length > 9) {
+                return value.Substring(0, 9);
+            }
+
+            return value;
+        }
+    }
+}

@@ -1,0 +1,10 @@
+namespace DalveDex.Tracking
+{
+    /// <summary>
+    /// Produces the ClientId value.
+    /// </summary>
+    public interface IClientIdFactory
+    {
+        string Create();
+    }
+}
