@@ -23,7 +23,7 @@ namespace ZenleRo.Base
         /// <exception cref="System.ArgumentNullException"><paramref name="value" /> is <see langword="null" />.
         /// <para>-or-</para>
         /// <paramref name="argumentName"/> is <see langword="null" />.</exception>
-        public static T NotNull<T>(T value, string argumentName)
+        public static T NotNull<T>(this T value, string argumentName)
             where T : class
         {
             // The name is checked first, so a missing name is reported even when the value is also

@@ -31,11 +31,14 @@ namespace ZenleRo.Network.Http
             // those methods is ignored.
             if (IsBodyAllowed(webRequest))
             {
+                // Copies from the stream's current position, so wrapped-stream content already
+                // read sends nothing. The length is set up front, as some runtimes send no body
+                // for WebDAV methods such as PROPFIND without it.
+                byte[] body = Streams.ToByteArray(request.Content.Stream);
+                webRequest.ContentLength = body.Length;
                 using (Stream requestStream = webRequest.GetRequestStream())
                 {
-                    // Copies from the stream's current position, so wrapped-stream content already
-                    // read sends nothing.
-                    request.Content.Stream.CopyTo(requestStream);
+                    requestStream.Write(body, 0, body.Length);
                 }
             }
 

@@ -1,0 +1,3 @@
+using Xunit;
+using ZenleRo.Functional;
+public class SmokeTest { [Fact] public void Works() { Assert.True(Optional.Some(1).IsSome); } }
