@@ -153,9 +153,7 @@ namespace DalveDex.Launcher
     /// </summary>
     private static void CreateShortcut()
     {
-      // Creates the WshShell COM object by its CLSID, so no interop assembly is needed at runtime.
-      var shellObjectType = Type.GetTypeFromCLSID(new Guid("72C24DD5-D70A-438B-8A42-98424B88AFB8"));
-      var shell = (IWshRuntimeLibrary.WshShell) Activator.CreateInstance(shellObjectType);
+      var shell = new IWshRuntimeLibrary.WshShell();
       var shortcutTargetPath = GetFolderPath(SpecialFolder.Startup) + "\\DalveDex.lnk";
 
       var createdShortcut = (IWshRuntimeLibrary.IWshShortcut) shell.CreateShortcut(shortcutTargetPath);
