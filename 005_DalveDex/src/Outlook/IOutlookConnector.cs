@@ -10,6 +10,7 @@ namespace DalveDex.Outlook
     public interface IOutlookConnector
     {        
         void Logon();
+        void Logoff();
         bool FirstContactSync { get; }
         bool FirstCalendarSync { get; }
         List<EmailAccount> ListEmailAccounts();
@@ -24,7 +25,8 @@ namespace DalveDex.Outlook
         /// Local calendars whose ids are absent from remoteCalendarIds are removed.
         /// </summary>
         void FindAndRemoveDeletedCalendars(ICollection<string> remoteCalendarIds);
-        List<IOutlookCalendarSyncItem> FetchOutlookCalendarItems(string calendarName, string calendarId);
+        List<IOutlookCalendarSyncItem> FetchOutlookCalendarItems(string calendarName, string calendarId, bool prepareFirstSync = true);
+        bool CalendarNameChanged(string serverCalendarName, string serverCalendarId, out string newName);
         /// <summary>
         /// First overload copies fromContact's data into toContact; the single-argument one saves
         /// the contact as it is.

@@ -94,7 +94,7 @@ namespace DalveDex.Outlook
                 try
                 {
                     tries++;
-                    return (Outlook.Application)Activator.CreateInstance(Marshal.GetTypeFromCLSID(Guid.Parse("0006F03A-0000-0000-C000-000000000046")));
+                    return new Outlook.Application();
                 }
                 catch (COMException e)
                 {

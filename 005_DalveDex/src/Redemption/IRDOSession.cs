@@ -6,7 +6,7 @@ namespace Redemption
     using System.Runtime.InteropServices.ComTypes;
 
     /// <summary>
-    /// Embedded Redemption session type; only Logon, Accounts and Profiles are reachable.
+    /// Embedded Redemption session type; only Logon, Logoff, Accounts and Profiles are reachable.
     /// </summary>
     [TypeIdentifier, Guid("E54C5168-AA8C-405F-9C14-A4037302BD9D"), ComImport]
     public interface IRDOSession
@@ -17,6 +17,8 @@ namespace Redemption
         /// </summary>
         [DispId(4), MethodImpl(MethodImplOptions.InternalCall)]
         void Logon([Optional, In, MarshalAs(UnmanagedType.Struct)] object ProfileName, [MarshalAs(UnmanagedType.Struct), Optional, In] object Password, [Optional, MarshalAs(UnmanagedType.Struct), In] object ShowDialog, [Optional, In, MarshalAs(UnmanagedType.Struct)] object NewSession, [Optional, In, MarshalAs(UnmanagedType.Struct)] object ParentWindowHandle, [Optional, MarshalAs(UnmanagedType.Struct), In] object NoMail);
+        [MethodImpl(MethodImplOptions.InternalCall)]
+        void Logoff();
         /// <summary>
         /// Accounts and Profiles are read-only views of the session.
         /// </summary>

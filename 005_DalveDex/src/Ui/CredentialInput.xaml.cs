@@ -53,7 +53,7 @@ namespace DalveDex.Ui
                 this.Hide();
                 _settingsWindow.ShowLightbox("Login fehlgeschlagen. Bitte überprüfen Sie " +
                     "E-Mail-Adresse und Passwort.", "DalveDex", 
-                    LightBoxDialogStyle.OneButton, "OK");
+                    LightBoxDialogStyle.Warning, "OK");
                 // The handler only returns once the reopened dialog closes, so each retry runs
                 // nested inside this failed attempt.
                 this.ShowDialog();

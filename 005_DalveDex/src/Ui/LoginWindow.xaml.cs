@@ -36,7 +36,7 @@ namespace DalveDex.Ui {
             if (SyncEngine != null && SyncEngine.IsSyncAndPurging) {
                 this.ShowLightbox("Bitte warten Sie, bis die Synchronisierung des abgemeldeten Accounts abgeschlossen ist.",
                                          "Synchronisierung im Gange",
-                                         LightBoxDialogStyle.OKOnly,
+                                         LightBoxDialogStyle.Info,
                                          "OK");
             } else {
                 try {

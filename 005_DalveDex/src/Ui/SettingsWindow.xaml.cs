@@ -8,24 +8,12 @@ using System.Windows.Controls;
 using System.Windows.Threading;
 using Hardcodet.Wpf.TaskbarNotification;
 using NLog;
-using ZenleRo.Base.ObjectExtensions;
-using ZenleRo.Network.Console;
 using DalveDex.Configuration;
 using DalveDex.Credential;
-using DalveDex.Db;
 using DalveDex.Lightbox;
-using DalveDex.Outlook.Contact;
 using DalveDex.Sync.Engine;
-using DalveDex.Sync.Engine.Calendar;
-using DalveDex.Sync.Engine.Contact;
 
-using DalveDex.Test;
-using DalveDex.Ui.StopWatch;
-using DalveDex.Util;
 using NLog.LayoutRenderers;
-using DalveDex.Framework;
-using DalveDex.Framework.Configuration;
-using DalveDex.Drive.Models;
 
 
 namespace DalveDex.Ui
@@ -186,13 +174,13 @@ namespace DalveDex.Ui
             {
                 ShowLightbox(what + " jetzt automatisch synchronisiert. Sie können jederzeit Änderungen vornehmen, " +
                     "indem Sie DalveDex erneut über das Symbol in der Taskleiste öffnen.",
-                    "DalveDex", LightBoxDialogStyle.Modal, "Schließen");
+                    "DalveDex", LightBoxDialogStyle.Success, "Schließen");
             }
             else
             {
                 ShowLightbox(what + "Adressbuch und Kalender werden nicht automatisch synchronisiert. Sie können jederzeit Änderungen vornehmen, " +
                     "indem Sie DalveDex erneut über das Symbol in der Taskleiste öffnen.",
-                    "DalveDex", LightBoxDialogStyle.Modal, "Schließen");
+                    "DalveDex", LightBoxDialogStyle.Info, "Schließen");
             }
 
             AdjustApplyButton();
@@ -227,11 +215,11 @@ namespace DalveDex.Ui
             if (_configurationManager.IsEmailAccountInstalled())
             {
                 ShowLightbox("Es wurde bereits ein kompatibler E-Mail-Account in Outlook gefunden.",
-                    "DalveDex", LightBoxDialogStyle.Information, "OK");
+                    "DalveDex", LightBoxDialogStyle.Info, "OK");
             }
             else
             {
-                ShowLightboxQuestion("Für die Einrichtung von E-Mail wird Outlook geschlossen.\nPrüfen Sie vorab bitte, ob Sie Fenster geöffnet haben, die Sie sichern möchten.", "Hinweis", LightBoxDialogStyle.Question,
+                ShowLightboxQuestion("Für die Einrichtung von E-Mail wird Outlook geschlossen.\nPrüfen Sie vorab bitte, ob Sie Fenster geöffnet haben, die Sie sichern möchten.", "Hinweis", LightBoxDialogStyle.Info,
                     "Einrichten",
                     "Prüfen und Sichern",
                     (result) =>

@@ -224,7 +224,7 @@ namespace DalveDex.Ui
             _configurationManager.ConfigurationChanged += _configurationManager_ConfigurationChanged;
 
             _autoUpdater = new AutoUpdater(new Updater(_httpClient,
-                _softwareVersion, new Uri("https://updates.provider.example/download/Update.xml")),
+                new Uri("https://updates.provider.example/download/Update.xml"), _softwareVersion),
                 OnNewVersionAvailable, OnUpdateStarted);
 
             _loginManager.OnLogin += _loginManager_OnLogin;

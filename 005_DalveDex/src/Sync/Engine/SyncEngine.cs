@@ -7,7 +7,6 @@ using System.Runtime.InteropServices;
 using System.Text.RegularExpressions;
 using System.Threading;
 using System.Timers;
-using System.Windows.Controls;
 using NLog;
 using ValtaNex;
 using ZenleRo.Base;
@@ -19,7 +18,6 @@ using DalveDex.Sync.Datatypes;
 using DalveDex.Sync.Datatypes.Calendars;
 using DalveDex.Sync.Datatypes.Contacts;
 using DalveDex.Sync.Utils;
-using DalveDex.Ui;
 using Thought.vCards;
 using Timer = System.Timers.Timer;
 

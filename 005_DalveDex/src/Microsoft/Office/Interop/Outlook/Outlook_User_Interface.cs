@@ -149,7 +149,7 @@ namespace Microsoft.Office.Interop.Outlook
 		/// interface.
 		/// </summary>
 		[DispId(0)]
-		object Value
+		dynamic Value
 		{
 			[MethodImpl(MethodImplOptions.InternalCall, MethodCodeType = MethodCodeType.Runtime), DispId(0)][return: MarshalAs(UnmanagedType.Struct)]
 			get;
@@ -203,6 +203,13 @@ namespace Microsoft.Office.Interop.Outlook
 		[MethodImpl(MethodImplOptions.InternalCall, MethodCodeType = MethodCodeType.Runtime), DispId(12548)]
 		void Display();
 
+		[DispId(61470)]
+		string EntryID
+		{
+			[MethodImpl(MethodImplOptions.InternalCall, MethodCodeType = MethodCodeType.Runtime), DispId(61470)][return: MarshalAs(UnmanagedType.BStr)]
+			get;
+		}
+
 		[DispId(63510)]
 		UserDefinedProperties UserDefinedProperties
 		{
@@ -239,7 +246,7 @@ namespace Microsoft.Office.Interop.Outlook
 		/// OlItemType they passed.
 		/// </summary>
 		[MethodImpl(MethodImplOptions.InternalCall, MethodCodeType = MethodCodeType.Runtime), DispId(266)][return: MarshalAs(UnmanagedType.IDispatch)]
-		object CreateItem([In] OlItemType ItemType);
+		dynamic CreateItem([In] OlItemType ItemType);
 
 		[MethodImpl(MethodImplOptions.InternalCall, MethodCodeType = MethodCodeType.Runtime), DispId(272)][return: MarshalAs(UnmanagedType.Interface)]
 		NameSpace GetNamespace([In][MarshalAs(UnmanagedType.BStr)] string Type);

@@ -39,7 +39,7 @@ namespace Microsoft.Office.Interop.Outlook
         /// </summary>
         [return: MarshalAs(UnmanagedType.IDispatch)]
         [DispId(0xf034), MethodImpl(MethodImplOptions.InternalCall)]
-        object Move([In, MarshalAs(UnmanagedType.Interface)] MAPIFolder DestFldr);
+        dynamic Move([In, MarshalAs(UnmanagedType.Interface)] MAPIFolder DestFldr);
         [MethodImpl(MethodImplOptions.InternalCall), DispId(0xf048)]
         void Save();
         [DispId(0xf051), MethodImpl(MethodImplOptions.InternalCall)]
