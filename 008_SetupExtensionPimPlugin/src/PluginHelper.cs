@@ -2,6 +2,7 @@ using System;
 using System.IO;
 using Microsoft.Win32;
 using Setup.Common;
+using SystemEnvironment = Setup.Common.SystemEnvironment;
 
 namespace Setup.Extension.PimPlugin
 {
@@ -25,11 +26,11 @@ namespace Setup.Extension.PimPlugin
         #region Static Members
 
         /// <summary>
-        /// Stays NotFound until a check runs. Every reader first sets Unknown, so after a check
-        /// this holds Unknown or a version. NotFound remains only if the bitness is neither X86 nor
-        /// X64.
+        /// Stays None until a check runs. Every reader first sets Unknown, so after a check
+        /// this holds Unknown or a version. None remains only if the bitness is neither Bit32 nor
+        /// Bit64.
         /// </summary>
-        public static OutlookVersion CurrentVersionOutlook = OutlookVersion.NotFound;
+        public static OutlookVersion CurrentVersionOutlook = OutlookVersion.None;
 
         /// <summary>
         /// The hives are tried in a fixed order. Each fallback runs only while nothing was found,
@@ -41,30 +42,30 @@ namespace Setup.Extension.PimPlugin
 
             // On 32-bit systems the Wow6432Node branch does not exist, so only the native and
             // current-user hives are read.
-            if (SystemEnvironment.SystemManager.CurrentBitSystem == BitSystem.X86)
+            if (SystemEnvironment.SystemManager.CurrentBitSystem == BitSystem.Bit32)
             {
                 //SOFTWARE Hive
                 ReadVersionMicrosoftOutlookHKLM();
 
                 // Check for Outlook version through another hive
-                if (CurrentVersionOutlook == OutlookVersion.Unknown || CurrentVersionOutlook == OutlookVersion.NotFound)
+                if (CurrentVersionOutlook == OutlookVersion.Unknown || CurrentVersionOutlook == OutlookVersion.None)
                 {
                     ReadVersionMicrosoftOutlookHKCU();
                 }
             }
-            else if (SystemEnvironment.SystemManager.CurrentBitSystem == BitSystem.X64)
+            else if (SystemEnvironment.SystemManager.CurrentBitSystem == BitSystem.Bit64)
             {
                 //Wow6432Node Hive
                 ReadVersionMicrosoftOutlookHKLMWOW();
 
                 // Check for Outlook version through another hive
-                if (CurrentVersionOutlook == OutlookVersion.Unknown || CurrentVersionOutlook == OutlookVersion.NotFound)
+                if (CurrentVersionOutlook == OutlookVersion.Unknown || CurrentVersionOutlook == OutlookVersion.None)
                 {
                     ReadVersionMicrosoftOutlookHKLM();
                 }
 
                 // Check for Outlook version through another hive current user
-                if (CurrentVersionOutlook == OutlookVersion.Unknown || CurrentVersionOutlook == OutlookVersion.NotFound)
+                if (CurrentVersionOutlook == OutlookVersion.Unknown || CurrentVersionOutlook == OutlookVersion.None)
                 {
                     ReadVersionMicrosoftOutlookHKCU();
                 }

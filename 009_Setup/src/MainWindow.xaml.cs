@@ -1557,7 +1557,7 @@ namespace Setup
         {
             // Check PIM Applications at least one version of the applications must be installed
             PluginHelper.CheckVersionOutlook();
-            return PluginHelper.CurrentVersionOutlook != VersionPim.Unknown;
+            return PluginHelper.CurrentVersionOutlook != OutlookVersion.Unknown;
         }
 
         private static void SpecifyInstallActionByArgument(out bool exitSetup)
@@ -1687,8 +1687,8 @@ namespace Setup
                     _currentSetupView = SetupView.UpdateLegacyWarning;
                     SetLayout(_currentSetupView);
                     break;
-                case SoftwareVersion.Lesser:
-                case SoftwareVersion.Current:
+                case SoftwareVersion.Old:
+                case SoftwareVersion.Actual:
                     _currentInstallOption = InstallOption.Update;
                     _currentSetupView = SetupView.Progressbar;
                     _currentTask = Task.UpdateSoftware;
