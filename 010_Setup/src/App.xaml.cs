@@ -24,6 +24,7 @@ namespace Setup
         {
             ResolveRuntimeAssembly();
             HandlingDispatcherUnhandledException();
+            SelfCopy();
         }
 
         /// <summary>

@@ -362,9 +362,14 @@ namespace Microsoft.Office.Interop.Outlook
             _fields[name] = value == "" ? null : value;
         }
 
+        /// <summary>
+        /// As in Outlook, setting a name part sets the full name from the parts.
+        /// </summary>
+        private void SetFullName() => Set(string.Join(" ", new[] { FirstName, LastName }.Where(n => n != null)), nameof(FullName));
+
         public string FullName { get { return Get(); } set { Set(value); } }
-        public string FirstName { get { return Get(); } set { Set(value); } }
-        public string LastName { get { return Get(); } set { Set(value); } }
+        public string FirstName { get { return Get(); } set { Set(value); SetFullName(); } }
+        public string LastName { get { return Get(); } set { Set(value); SetFullName(); } }
         public string Title { get { return Get(); } set { Set(value); } }
         public string CompanyName { get { return Get(); } set { Set(value); } }
         public string JobTitle { get { return Get(); } set { Set(value); } }

@@ -83,6 +83,7 @@ namespace Setup.Lib
                                 }
                                 catch
                                 { }
+                                LogManager.CleanPath(userAppDataPath);
                             }
                             // The shared parent is removed only when nothing at all is left in it,
                             // so kept archives or other products' folders preserve it.

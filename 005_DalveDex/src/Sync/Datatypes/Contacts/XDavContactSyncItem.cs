@@ -366,9 +366,7 @@ namespace DalveDex.Sync.Datatypes.Contacts
                 case PhoneNumberType.PrivateFax:
                     return vCardPhoneTypes.Home | vCardPhoneTypes.Fax;
                 case PhoneNumberType.PrivateCell:
-                    // This gives Cellular without the voice flag, while reading back matches
-                    // CellularVoice exactly, so the two directions are not symmetric.
-                    return vCardPhoneTypes.Cellular;
+                    return vCardPhoneTypes.CellularVoice;
                 case PhoneNumberType.WorkCell:
                     return vCardPhoneTypes.Cellular | vCardPhoneTypes.Work;
                 default:

@@ -1,0 +1,96 @@
+using System;
+using System.IO;
+using System.Linq;
+using System.Threading;
+using DalveDex.Sync;
+using Xunit;
+
+namespace DalveDex.Tests.Sync
+{
+    [Collection(Setup.SetupCollection.Name)]
+    public class CalendarSyncTests : IDisposable
+    {
+        private const string Group = "Brirenix Kalender";
+
+        private readonly TrayProgram _tray = new TrayProgram();
+
+        public CalendarSyncTests()
+        {
+            _tray.ConfigurationManager.EnableCalendarSync();
+        }
+
+        public void Dispose() => _tray.Dispose();
+
+        private string Calendar(string name) => Path.Combine(_tray.Server.UserFolder, "calendars", name);
+
+        private void ServerEvent(string calendar, string file, string subject) =>
+            File.WriteAllText(Path.Combine(Calendar(calendar), file),
+                "BEGIN:VCALENDAR\r\nVERSION:2.0\r\nBEGIN:VEVENT\r\nUID:" + file + "\r\nSUMMARY:" + subject + "\r\nDTSTART:20300105T100000\r\nEND:VEVENT\r\nEND:VCALENDAR\r\n");
+
+        private static string[] Subjects(string folder) =>
+            OutlookView.Items(folder).Select(i => (string)i.Subject).OrderBy(s => s).ToArray();
+
+        [Fact]
+        public void SyncNowBringsServerEventsIntoTheGroupAndPushesAnOutlookAppointment()
+        {
+            ServerEvent("home", "dentist.ics", "Zahnarzt");
+            ServerEvent("holidays", "newyear.ics", "Neujahr");
+            var engine = _tray.BuildSyncEngine();
+            var done = new ManualResetEventSlim();
+            SyncFailedReason? failure = null;
+            engine.SyncFinished += (s, e) => done.Set();
+            engine.SyncFailed += (s, e) => { failure = e.Reason; done.Set(); };
+
+            engine.StartSync();
+            Assert.True(done.Wait(TimeSpan.FromSeconds(30)));
+            var appointment = OutlookView.NewItem("home", 1);
+            appointment.Subject = "Mittagessen";
+            appointment.Start = new DateTime(2030, 1, 6, 12, 0, 0);
+            appointment.Save();
+            engine.Synchronize();
+
+            Assert.Null(failure);
+            Assert.Equal(new[] { "home" }, OutlookView.GroupFolders(Group));
+            Assert.Equal(new[] { "Mittagessen", "Zahnarzt" }, Subjects("home"));
+            var pushed = Directory.GetFiles(Calendar("home"), "*.ics").Single(f => !f.EndsWith("dentist.ics"));
+            Assert.Contains("SUMMARY:Mittagessen", File.ReadAllText(pushed));
+            // The read-only calendar gets no folder and is not written to.
+            Assert.Null(OutlookView.Folder("holidays"));
+            Assert.Equal(new[] { "newyear.ics" }, Directory.GetFiles(Calendar("holidays"), "*.ics").Select(Path.GetFileName));
+        }
+
+        [Fact]
+        public void DeletionsOnEitherSideAreCarriedOver()
+        {
+            ServerEvent("home", "dentist.ics", "Zahnarzt");
+            ServerEvent("home", "lunch.ics", "Mittagessen");
+            var engine = _tray.BuildSyncEngine();
+            engine.Synchronize();
+
+            File.Delete(Path.Combine(Calendar("home"), "dentist.ics"));
+            OutlookView.Items("home").Single(i => i.Subject == "Mittagessen").Delete();
+            engine.Synchronize();
+
+            Assert.Empty(Subjects("home"));
+            Assert.Empty(Directory.GetFiles(Calendar("home"), "*.ics"));
+        }
+
+        [Fact]
+        public void CalendarRenamedOnTheServerRenamesItsFolderAndOneGoneLosesItsFolder()
+        {
+            Directory.CreateDirectory(Calendar("work"));
+            ServerEvent("work", "meeting.ics", "Besprechung");
+            var engine = _tray.BuildSyncEngine();
+            engine.Synchronize();
+            Assert.Equal(new[] { "home", "work" }, OutlookView.GroupFolders(Group).OrderBy(n => n).ToArray());
+
+            File.WriteAllText(Path.Combine(Calendar("home"), ".displayname"), "Privat");
+            Directory.Delete(Calendar("work"), true);
+            engine.Synchronize();
+
+            Assert.Equal(new[] { "Privat" }, OutlookView.GroupFolders(Group));
+            Assert.Null(OutlookView.Folder("work"));
+            Assert.Null(OutlookView.Folder("home"));
+        }
+    }
+}
