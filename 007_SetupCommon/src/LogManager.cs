@@ -58,15 +58,7 @@ namespace Setup.Common
 
         public static void DeleteDirectoryRecursive(string path)
         {
-            try
-            {
-                Directory.Delete(path, true);
-                LogInfo("Directory deleted: " + path);
-            }
-            catch (Exception ex)
-            {
-                LogError("DeleteDirectoryRecursive: " + path + " " + ex.Message);
-            }
+            Utility.DeleteDirectory(path, true);
         }
 
         private static void Write(string level, string message)

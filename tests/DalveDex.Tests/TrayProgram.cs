@@ -61,15 +61,15 @@ namespace DalveDex.Tests
 
         /// <summary>
         /// Logs the test user in and builds the sync engine as _buildSyncEngine does, without
-        /// starting its timer or a first sync.
+        /// starting its timer or a first sync; the calendars URL is the server's unless given.
         /// </summary>
-        public SyncEngine BuildSyncEngine(string password = TestServer.Password)
+        public SyncEngine BuildSyncEngine(string password = TestServer.Password, Uri calendarsUri = null)
         {
             LoginManager.Login(TestServer.User, TestServer.Password);
             var user = LoginManager.GetCurrentUser();
             var userAgent = Optional.Some(UserAgent);
             ICalDavClient calDavClient = new RetryingCalDavClient(
-                new CalDavClient(Server.CalendarsUri, user.Username, password, HttpClient, userAgent), 4);
+                new CalDavClient(calendarsUri ?? Server.CalendarsUri, user.Username, password, HttpClient, userAgent), 4);
             ICardDavClient cardDavClient = new RetryingCardDavClient(
                 new CardDavClient(Server.AddressBookUri, user.Username, password, HttpClient, userAgent), 4);
             return new SyncEngine(ConfigurationManager, OutlookConnector, cardDavClient, calDavClient,

@@ -2,7 +2,6 @@ using System;
 using System.Diagnostics;
 using System.IO;
 using System.Linq;
-using System.Threading;
 using Xunit;
 
 namespace DalveDex.Tests.Launcher
@@ -24,7 +23,7 @@ namespace DalveDex.Tests.Launcher
             foreach (var bitness in new[] { "x64", "x86" })
             {
                 var program = Path.Combine(Directory.CreateDirectory(Path.Combine(Install, bitness)).FullName, "DalveDex.exe");
-                File.WriteAllText(program, "#!/bin/sh\necho \"$@\" > \"$(dirname \"$0\")/args.txt\"\n");
+                File.WriteAllText(program, "#!/bin/sh\ncd \"$(dirname \"$0\")\"\necho \"$@\" > args.tmp\nmv args.tmp args.txt\n");
                 Process.Start("chmod", "+x " + program).WaitForExit();
             }
 
@@ -116,14 +115,7 @@ namespace DalveDex.Tests.Launcher
 
         private string RecordedArguments(string bitness)
         {
-            var file = Path.Combine(Install, bitness, "args.txt");
-            for (var i = 0; i < 100 && !File.Exists(file); i++)
-            {
-                Thread.Sleep(100);
-            }
-
-            Thread.Sleep(100);
-            return File.ReadAllText(file).Trim();
+            return RecordingProgram.Arguments(Path.Combine(Install, bitness, "args.txt"))?.Trim();
         }
     }
 }

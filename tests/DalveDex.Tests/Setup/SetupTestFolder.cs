@@ -17,8 +17,7 @@ namespace DalveDex.Tests.Setup
     /// <summary>
     /// A fresh temp folder per test, deleted afterwards. Mono keeps HKLM and HKCR under
     /// $MONO_REGISTRY_PATH and HKCU under $HOME/.mono/registry, both read once per process (HOME
-    /// before any test runs), so the run must set them, e.g. `dotnet test -e HOME=... -e
-    /// MONO_REGISTRY_PATH=...`, to temp folders.
+    /// before any test runs), so test.runsettings sets both to temp folders.
     /// </summary>
     public abstract class SetupTestFolder : IDisposable
     {

@@ -3,11 +3,8 @@ using System.IO;
 using System.Net;
 using System.Net.Sockets;
 using DalveDex.Sync;
-using DalveDex.Sync.Converter;
 using DalveDex.Sync.Engine;
-using ValtaNex;
 using Xunit;
-using ZenleRo.Functional;
 
 namespace DalveDex.Tests.Sync
 {
@@ -52,17 +49,12 @@ namespace DalveDex.Tests.Sync
         [Fact]
         public void UnreachableServerFailsAndRaisesWebError()
         {
-            // Built as _buildSyncEngine builds it, with the calendar URL on a closed port.
+            // The calendar URL on a closed port.
             var listener = new TcpListener(IPAddress.Loopback, 0);
             listener.Start();
             var closed = new Uri("http://127.0.0.1:" + ((IPEndPoint)listener.LocalEndpoint).Port + "/spica-xdav/principals/anna/calendars/");
             listener.Stop();
-            _tray.LoginManager.Login(TestServer.User, TestServer.Password);
-            var userAgent = Optional.Some(TrayProgram.UserAgent);
-            var engine = new SyncEngine(_tray.ConfigurationManager, _tray.OutlookConnector,
-                new RetryingCardDavClient(new CardDavClient(_tray.Server.AddressBookUri, TestServer.User, TestServer.Password, _tray.HttpClient, userAgent), 4),
-                new RetryingCalDavClient(new CalDavClient(closed, TestServer.User, TestServer.Password, _tray.HttpClient, userAgent), 4),
-                new XDavCalendarSyncItemFactory(_tray.OutlookConnector.GetOutlookVersion()));
+            var engine = _tray.BuildSyncEngine(calendarsUri: closed);
             var webError = false;
             engine.WebError += (s, e) => webError = true;
 

@@ -4,7 +4,7 @@ using System.Threading;
 using Microsoft.CSharp;
 using Xunit;
 
-namespace DalveDex.Tests.Tray
+namespace DalveDex.Tests
 {
     /// <summary>
     /// A harmless program made by the test: a managed .exe that writes its arguments to a file.
