@@ -9,7 +9,7 @@ namespace DalveDex.Ui
 {
     public partial class CredentialInput
     {
-        private readonly ISyncEngine _syncEngine;
+        private ISyncEngine _syncEngine;
         private readonly SettingsWindow _settingsWindow;
         private readonly string _emailSuffix;
         private readonly ILoginManager _loginManager;
@@ -43,6 +43,9 @@ namespace DalveDex.Ui
                     username = username.Substring(0, username.Length - _emailSuffix.Length);
                 }
                 _loginManager.Login(username, passwordTextBox.Password);
+                // The login has built a new engine with the new credentials and handed it to the
+                // settings window; the old engine stays paused.
+                _syncEngine = _settingsWindow.SyncEngine;
                 _syncEngine.Enabled = true;
                 _syncEngine.StartSync();
                 this.Close();
@@ -63,8 +66,8 @@ namespace DalveDex.Ui
         
         private void Window_Closed(object sender, EventArgs e)
         {
-            // This runs on every close (OK, cancel, or the logout-triggered close), so syncing
-            // paused by the constructor is always resumed.
+            // This runs on every close (OK, cancel, or the logout-triggered close), so syncing is
+            // always resumed: on the engine the dialog paused, or after a login on the new one.
             _syncEngine.Enabled = true;
             _syncEngine.EnablePeriodicSync();
         }

@@ -31,7 +31,7 @@ namespace DalveDex.Tests.Sync
             OutlookView.Items(folder).Select(i => (string)i.Subject).OrderBy(s => s).ToArray();
 
         [Fact]
-        public void SyncNowBringsServerEventsIntoTheGroupAndPushesAnOutlookAppointment()
+        public void SyncNowBringsServerEventsIntoTheGroupAndPushesOutlookAppointmentsAndEdits()
         {
             ServerEvent("home", "dentist.ics", "Zahnarzt");
             ServerEvent("holidays", "newyear.ics", "Neujahr");
@@ -47,13 +47,17 @@ namespace DalveDex.Tests.Sync
             appointment.Subject = "Mittagessen";
             appointment.Start = new DateTime(2030, 1, 6, 12, 0, 0);
             appointment.Save();
+            var dentist = OutlookView.Items("home").Single(i => i.Subject == "Zahnarzt");
+            dentist.Subject = "Zahnarzt (verlegt)";
+            dentist.Save();
             engine.Synchronize();
 
             Assert.Null(failure);
             Assert.Equal(new[] { "home" }, OutlookView.GroupFolders(Group));
-            Assert.Equal(new[] { "Mittagessen", "Zahnarzt" }, Subjects("home"));
+            Assert.Equal(new[] { "Mittagessen", "Zahnarzt (verlegt)" }, Subjects("home"));
             var pushed = Directory.GetFiles(Calendar("home"), "*.ics").Single(f => !f.EndsWith("dentist.ics"));
             Assert.Contains("SUMMARY:Mittagessen", File.ReadAllText(pushed));
+            Assert.Contains("SUMMARY:Zahnarzt (verlegt)", File.ReadAllText(Path.Combine(Calendar("home"), "dentist.ics")));
             // The read-only calendar gets no folder and is not written to.
             Assert.Null(OutlookView.Folder("holidays"));
             Assert.Equal(new[] { "newyear.ics" }, Directory.GetFiles(Calendar("holidays"), "*.ics").Select(Path.GetFileName));
