@@ -95,12 +95,12 @@ namespace Setup.Common
         }
 
         /// <summary>
-        /// Rates a registered version against this one: none registered is None, an unreadable
-        /// one Unknown, a lower major version Legacy, then Old, Actual or New.
+        /// Rates a registered version against this one: none registered or an unreadable one is
+        /// Unknown, a lower major version Legacy, then Old, Actual or New.
         /// </summary>
         public static SoftwareVersion VersionStatus(string version)
         {
-            if (string.IsNullOrEmpty(version)) return SoftwareVersion.None;
+            if (string.IsNullOrEmpty(version)) return SoftwareVersion.Unknown;
 
             Version installed;
             if (!Version.TryParse(version, out installed)) return SoftwareVersion.Unknown;

@@ -1,4 +1,5 @@
 using System.IO;
+using System.Linq;
 using DalveDex.Tests.Setup;
 using Setup.Common;
 using Setup.Lib;
@@ -18,7 +19,8 @@ namespace DalveDex.Tests.Installer
             zipman.InstallZipResource(AppConstant.SOURCE_PROGRAM_FILES_UNINSTALL, uninstall);
             zipman.InstallZipResource(AppConstant.SOURCE_PROGRAM_FILES, install);
 
-            Assert.True(File.Exists(Path.Combine(uninstall, AppConstant.FilenameExeUninstaller)));
+            // the removal deletes just Uninstall.exe, so nothing else is installed beside it
+            Assert.Equal(new[] { AppConstant.FilenameExeUninstaller }, Directory.GetFiles(uninstall).Select(Path.GetFileName));
             Assert.True(File.Exists(Path.Combine(install, AppConstant.FilenameExeStarter)));
             // where the launcher starts DalveDex for a 32-bit and a 64-bit Outlook
             Assert.True(File.Exists(Path.Combine(install, "x86", AppConstant.FilenameExe)));

@@ -30,7 +30,7 @@ namespace DalveDex.Tests.Setup
             RegistryActual.DeleteFromRegistry();
             RegistryActual.ReadSoftwareVersionHklm(out version, out installRead, out uninstallRead);
 
-            Assert.Equal(SoftwareVersion.None, Utility.VersionStatus(version));
+            Assert.Equal(SoftwareVersion.Unknown, Utility.VersionStatus(version));
             Assert.Equal(Utility.InstallFolder, installRead);
             Assert.Null(LauncherInstallFolder);
             Assert.Equal("", RegistryActual.ReadInstallLocationHklm());
