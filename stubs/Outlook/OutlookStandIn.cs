@@ -331,25 +331,23 @@ namespace Microsoft.Office.Interop.Outlook
         public DateTime Start { get; set; }
 
         /// <summary>
-        /// Writes the item as iCalendar with its current Subject and Start: for an item opened from
-        /// iCalendar, the text it was opened from with the first VEVENT's SUMMARY and DTSTART lines
-        /// replaced, else one built from Subject and Start.
+        /// Writes the item as iCalendar with its current Subject and Start: the text it was opened
+        /// from, or a bare event, with the first VEVENT's SUMMARY and DTSTART lines replaced.
         /// </summary>
         public void SaveAs(string Path, object Type)
         {
-            var summary = "SUMMARY:" + (Subject ?? "").Replace("\\", "\\\\").Replace(";", "\\;").Replace(",", "\\,").Replace("\n", "\\n");
-            var start = "DTSTART:" + Start.ToString("yyyyMMdd'T'HHmmss", CultureInfo.InvariantCulture);
-            if (ICalText == null)
+            var replacements = new Dictionary<string, string>
             {
-                File.WriteAllText(Path, "BEGIN:VCALENDAR\r\nVERSION:2.0\r\nPRODID:-//DalveDex//Outlook stand-in//EN\r\n"
-                    + "BEGIN:VEVENT\r\nUID:" + _uid + "\r\n" + summary + "\r\n" + start + "\r\nEND:VEVENT\r\nEND:VCALENDAR\r\n");
-                return;
-            }
+                ["SUMMARY"] = "SUMMARY:" + (Subject ?? "").Replace("\\", "\\\\").Replace(";", "\\;").Replace(",", "\\,").Replace("\n", "\\n"),
+                ["DTSTART"] = "DTSTART:" + Start.ToString("yyyyMMdd'T'HHmmss", CultureInfo.InvariantCulture)
+            };
+            var text = ICalText ?? "BEGIN:VCALENDAR\r\nVERSION:2.0\r\nPRODID:-//DalveDex//Outlook stand-in//EN\r\n"
+                + "BEGIN:VEVENT\r\nUID:" + _uid + "\r\nSUMMARY:\r\nDTSTART:\r\nEND:VEVENT\r\nEND:VCALENDAR\r\n";
             var lines = new List<string>();
             var inEvent = false;
             var eventDone = false;
             var replaced = false;
-            foreach (var line in ICalText.Replace("\r\n", "\n").Split('\n'))
+            foreach (var line in text.Replace("\r\n", "\n").Split('\n'))
             {
                 // The folded rest of a replaced line goes with it.
                 if (replaced && line.StartsWith(" "))
@@ -357,12 +355,9 @@ namespace Microsoft.Office.Interop.Outlook
                 var name = line.Split(':', ';')[0].ToUpperInvariant();
                 inEvent = inEvent ? line != "END:VEVENT" : !eventDone && line == "BEGIN:VEVENT";
                 eventDone |= inEvent;
-                replaced = inEvent && (name == "SUMMARY" && summary != null || name == "DTSTART" && start != null);
-                lines.Add(!replaced ? line : name == "SUMMARY" ? summary : start);
-                if (replaced && name == "SUMMARY")
-                    summary = null;
-                else if (replaced)
-                    start = null;
+                string replacement = null;
+                replaced = inEvent && replacements.TryGetValue(name, out replacement) && replacements.Remove(name);
+                lines.Add(replaced ? replacement : line);
             }
             File.WriteAllText(Path, string.Join("\r\n", lines));
         }
