@@ -12,6 +12,7 @@ using System.IO;
 using System.Linq;
 using System.Runtime.CompilerServices;
 using System.Runtime.InteropServices;
+using System.Text.RegularExpressions;
 using Redemption;
 
 namespace Microsoft.Office.Interop.Outlook
@@ -332,34 +333,39 @@ namespace Microsoft.Office.Interop.Outlook
 
         /// <summary>
         /// Writes the item as iCalendar with its current Subject and Start: the text it was opened
-        /// from, or a bare event, with the first VEVENT's SUMMARY and DTSTART lines replaced.
+        /// from, or a bare event, with the first VEVENT's SUMMARY and DTSTART lines replaced. DTSTART
+        /// keeps its name, parameters and form: a date, a UTC time with Z, or else a local time.
         /// </summary>
         public void SaveAs(string Path, object Type)
         {
-            var replacements = new Dictionary<string, string>
+            var replacements = new Dictionary<string, Func<string, string>>
             {
-                ["SUMMARY"] = "SUMMARY:" + (Subject ?? "").Replace("\\", "\\\\").Replace(";", "\\;").Replace(",", "\\,").Replace("\n", "\\n"),
-                ["DTSTART"] = "DTSTART:" + Start.ToString("yyyyMMdd'T'HHmmss", CultureInfo.InvariantCulture)
+                ["SUMMARY"] = line => "SUMMARY:" + (Subject ?? "").Replace("\\", "\\\\").Replace(";", "\\;").Replace(",", "\\,").Replace("\n", "\\n"),
+                ["DTSTART"] = line =>
+                {
+                    var head = line.Substring(0, line.IndexOf(':') + 1);
+                    var value = line.Substring(head.Length);
+                    return head + (value.Length == 8 ? Start.ToString("yyyyMMdd", CultureInfo.InvariantCulture)
+                        : value.EndsWith("Z") ? Start.ToUniversalTime().ToString("yyyyMMdd'T'HHmmss'Z'", CultureInfo.InvariantCulture)
+                        : Start.ToString("yyyyMMdd'T'HHmmss", CultureInfo.InvariantCulture));
+                }
             };
             var text = ICalText ?? "BEGIN:VCALENDAR\r\nVERSION:2.0\r\nPRODID:-//DalveDex//Outlook stand-in//EN\r\n"
                 + "BEGIN:VEVENT\r\nUID:" + _uid + "\r\nSUMMARY:\r\nDTSTART:\r\nEND:VEVENT\r\nEND:VCALENDAR\r\n";
             var lines = new List<string>();
             var inEvent = false;
             var eventDone = false;
-            var replaced = false;
-            foreach (var line in text.Replace("\r\n", "\n").Split('\n'))
+            // Each line with its folded rest; a replaced line is written unfolded.
+            foreach (var folded in Regex.Split(text.Replace("\r\n", "\n"), "\n(?! )"))
             {
-                // The folded rest of a replaced line goes with it.
-                if (replaced && line.StartsWith(" "))
-                    continue;
+                var line = folded.Replace("\n ", "");
                 var name = line.Split(':', ';')[0].ToUpperInvariant();
                 inEvent = inEvent ? line != "END:VEVENT" : !eventDone && line == "BEGIN:VEVENT";
                 eventDone |= inEvent;
-                string replacement = null;
-                replaced = inEvent && replacements.TryGetValue(name, out replacement) && replacements.Remove(name);
-                lines.Add(replaced ? replacement : line);
+                Func<string, string> replace;
+                lines.Add(inEvent && replacements.TryGetValue(name, out replace) && replacements.Remove(name) ? replace(line) : folded);
             }
-            File.WriteAllText(Path, string.Join("\r\n", lines));
+            File.WriteAllText(Path, string.Join("\n", lines).Replace("\n", "\r\n"));
         }
     }
 
