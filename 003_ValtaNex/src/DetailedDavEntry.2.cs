@@ -39,7 +39,7 @@ namespace ValtaNex {
             if (other == null) return false;
             if (ReferenceEquals(this, other)) return true;
             return base.Equals(other) && string.Equals(_displayName, other._displayName)
-                   && _lastModified.Equals(other._lastModified) && _privileges.Equals(other._privileges);
+                   && _lastModified.Equals(other._lastModified) && _privileges.SequenceEqual(other._privileges);
         }
 
         public override bool Equals(object obj) {
@@ -54,8 +54,8 @@ namespace ValtaNex {
                 int hashCode = base.GetHashCode();
                 hashCode = (hashCode*397) ^ _displayName.GetHashCode();
                 hashCode = (hashCode*397) ^ _lastModified.GetHashCode();
-                // This hashes the list reference, matching the reference equality used in Equals.
-                hashCode = (hashCode*397) ^ _privileges.GetHashCode();
+                // The privileges are folded in order, matching the SequenceEqual in Equals.
+                hashCode = (hashCode*397) ^ _privileges.Aggregate(0, (h, p) => (h*397) ^ (p == null ? 0 : p.GetHashCode()));
                 return hashCode;
             }
         }

@@ -41,9 +41,9 @@ namespace ValtaNex {
         }
 
         public DavEntry AddEvent(DavEntry calendar, string content) {
-            // Every retry of an add makes a new GUID name in the wrapped client. If a failed
-            // attempt had in fact been stored, a duplicate event can result.
-            return RetryFunctions.Retry(_retries, () => _wrapped.AddEvent(calendar, content), RetryFunctions.ExponentialBackoff(WaitTime));
+            // Every retry of an add would make a new GUID name in the wrapped client, and a failed
+            // attempt that had in fact been stored would leave a duplicate; an add is tried once.
+            return RetryFunctions.Retry(0, () => _wrapped.AddEvent(calendar, content), RetryFunctions.ExponentialBackoff(WaitTime));
         }
 
         private readonly int _retries;

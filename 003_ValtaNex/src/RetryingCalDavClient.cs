@@ -62,9 +62,9 @@ namespace ValtaNex
 
         public DavEntry AddEvent(DavEntry calendar, string content)
         {
-            // Each attempt runs the wrapped AddEvent again, which makes a new GUID name, so
-            // attempts never target the same resource.
-            return RetryFunctions.Retry(_retries, () => _wrapped.AddEvent(calendar, content),
+            // Each attempt runs the wrapped AddEvent again, which makes a new GUID name, so an add
+            // is tried once: a retry after an attempt the server had stored would leave a duplicate.
+            return RetryFunctions.Retry(0, () => _wrapped.AddEvent(calendar, content),
                 RetryFunctions.ExponentialBackoff(WaitTime));
         }
 

@@ -34,9 +34,9 @@ namespace ValtaNex {
         }
 
         public DavEntry AddContact(string content) {
-            // A retried add picks a new GUID each time, so an add that reached the server but
-            // failed on the reply can leave a duplicate contact.
-            return RetryFunctions.Retry(_retries, () => _wrapped.AddContact(content), RetryFunctions.ExponentialBackoff(WaitTime));
+            // A retried add would pick a new GUID, so an add that reached the server but failed on
+            // the reply would leave a duplicate contact; an add is tried once.
+            return RetryFunctions.Retry(0, () => _wrapped.AddContact(content), RetryFunctions.ExponentialBackoff(WaitTime));
         }
 
         private readonly int _retries;

@@ -51,8 +51,9 @@ namespace ValtaNex
 
         public DavEntry AddContact(string content)
         {
-            // Each attempt gets a new GUID-named resource from the wrapped AddContact.
-            return RetryFunctions.Retry(_retries, () => _wrapped.AddContact(content),
+            // Each attempt gets a new GUID-named resource from the wrapped AddContact, so an add is
+            // tried once: a retry after an attempt the server had stored would leave a duplicate.
+            return RetryFunctions.Retry(0, () => _wrapped.AddContact(content),
                 RetryFunctions.ExponentialBackoff(WaitTime));
         }
     }

@@ -76,11 +76,11 @@ namespace ValtaNex {
             }
             var entries = new List<DetailedDavEntry>();
             foreach (var res in XElement.Load(response.Content.Stream).Elements(Dav("response"))) {
-                // Only the first propstat is read. A server that puts properties in a separate 404
-                // propstat makes the lookups below hit null and throw.
+                // The props of all propstats are read together, so a property that the server
+                // puts in a separate 404 propstat is found, empty.
                 XElement props =
-                    res.Element(Dav("propstat"))
-                        .Element(Dav("prop"));
+                    new XElement(Dav("prop"), res.Elements(Dav("propstat"))
+                        .Elements(Dav("prop")).Elements());
                 XElement resourceType = props.Element(Dav("resourcetype"));
                 if (resourceTypeFilter(resourceType)) {
                     string displayName = props.Element(Dav("displayname")).Value;
@@ -166,10 +166,9 @@ namespace ValtaNex {
                 Logger.Warn("Updating entry {0} returned HTTP status code {1}", url, response.StatusCode);
                 throw new XDavException("Expected HTTP status code 2xx, got: " + response.StatusCode, response.StatusCode, content);
             }
-            // First throws if the response lacks an ETag header. The match on "ETag" is
-            // case-sensitive.
-            var etagNodeName = response.Headers.First(h => h.Name == "ETag").Value;
-            var locationNodeName = response.Headers.FirstOrDefault(h => h.Name == "Location");
+            // Header names match in any letter case; without an ETag header the etag is empty.
+            var etagNodeName = response.Headers.FirstOrDefault(h => IsHeader(h, "ETag"))?.Value ?? string.Empty;
+            var locationNodeName = response.Headers.FirstOrDefault(h => IsHeader(h, "Location"));
             // Without a Location header the entry keeps the request URL.
             var location = locationNodeName == null ? url.ToString() : locationNodeName.Value;
             if(Uri.IsWellFormedUriString(location, UriKind.Absolute)) {
@@ -180,6 +179,10 @@ namespace ValtaNex {
             Logger.Debug("New etag: {0}", etagNodeName);
             Logger.Debug("New location: {0}", location);
             return new DavEntry(location, etagNodeName);
+        }
+
+        private static bool IsHeader(Header header, string name) {
+            return string.Equals(header.Name, name, StringComparison.OrdinalIgnoreCase);
         }
 
         private Request CreatePutRequest(Uri url, string contentType, string content) {
@@ -205,10 +208,9 @@ namespace ValtaNex {
                 Logger.Warn("Adding entry to {0} returned HTTP status code {1}", url, response.StatusCode);
                 throw new XDavException("Expected HTTP status code 2xx, got: " + response.StatusCode, response.StatusCode, content);
             }
-            // Throws when the server sends no ETag on create; some servers leave it out when they
-            // alter the body.
-            var etagNodeName = response.Headers.First(h => h.Name == "ETag").Value;
-            var locationNodeName = response.Headers.FirstOrDefault(h => h.Name == "Location");
+            // Some servers send no ETag on create when they alter the body; the etag is then empty.
+            var etagNodeName = response.Headers.FirstOrDefault(h => IsHeader(h, "ETag"))?.Value ?? string.Empty;
+            var locationNodeName = response.Headers.FirstOrDefault(h => IsHeader(h, "Location"));
             var location = locationNodeName == null ? url.ToString() : locationNodeName.Value;
             if(Uri.IsWellFormedUriString(location, UriKind.Absolute)) {
                 location = new Uri(location).PathAndQuery;

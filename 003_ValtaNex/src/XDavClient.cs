@@ -107,10 +107,10 @@ namespace ValtaNex
             // Only direct response children of the multistatus root are read.
             foreach (var xElement in root.Elements(Dav("response")))
             {
-                // Only the first propstat of each response is read; properties reported in any
-                // later propstat are not seen.
-                var propstats = xElement.Element(Dav("propstat"));
-                var props = propstats.Element(Dav("prop"));
+                // The props of all propstats are read together, so a property that the server
+                // reports in a separate 404 propstat is found, empty.
+                var propstats = xElement.Elements(Dav("propstat"));
+                var props = new XElement(Dav("prop"), propstats.Elements(Dav("prop")).Elements());
                 var resourceTypeElement = props.Element(Dav("resourcetype"));
 
                 var resourceType = resourceTypeElement;
@@ -153,7 +153,7 @@ namespace ValtaNex
             Logger.Debug("Updating property for {0}", url);
             // The lowercased property name becomes the element name as is. Only the value is
             // XML-escaped (&, <, >, quotes).
-            Request(url, "PROPPATCH", 1, @"<d:propertyupdate xmlns:d=""DAV:"" xmlns:cs=""http://calendarserver.org/ns/"">
+            var response = Request(url, "PROPPATCH", 1, @"<d:propertyupdate xmlns:d=""DAV:"" xmlns:cs=""http://calendarserver.org/ns/"">
                     <d:set>
                         <d:prop>
                             <d:" + propertyName.ToLower() + ">" + SecurityElement.Escape(propertyValue) + @"</d:" +
@@ -168,6 +168,13 @@ namespace ValtaNex
                         <d:getlastmodified />                           
                     </d:prop>
                   </d:propertyupdate>");
+
+            Logger.Debug("Got {0} {1}", response.StatusCode, response.ReasonPhrase);
+            if (response.StatusCode / 100 != 2)
+            {
+                Logger.Warn("Updating property for {0} returned HTTP status code {1}", url, response.StatusCode);
+                throw new XDavException("Expected HTTP 2xx, got: " + response.StatusCode, response.StatusCode);
+            }
         }
 
         /// <summary>
@@ -286,10 +293,9 @@ namespace ValtaNex
                     content);
             }
 
-            // The header name is matched exactly. With no ETag, First throws
-            // InvalidOperationException, which RetryFunctions treats as retryable.
-            var etag = response.Headers.First(h => h.Name == "ETag").Value;
-            var locationHeader = response.Headers.FirstOrDefault(h => h.Name == "Location");
+            // Header names match in any letter case. With no ETag the entry gets an empty one.
+            var etag = response.Headers.FirstOrDefault(h => IsHeader(h, "ETag"))?.Value ?? string.Empty;
+            var locationHeader = response.Headers.FirstOrDefault(h => IsHeader(h, "Location"));
             // Uses Location when present, else the request URL. An absolute value is cut to path
             // and query, so ".../cal/a.ics?x=1" becomes "/cal/a.ics?x=1" and matches the form of
             // PROPFIND hrefs.
@@ -302,6 +308,11 @@ namespace ValtaNex
             Logger.Debug("New etag: {0}", etag);
             Logger.Debug("New location: {0}", href);
             return new DavEntry(href, etag);
+        }
+
+        private static bool IsHeader(Header header, string name)
+        {
+            return string.Equals(header.Name, name, StringComparison.OrdinalIgnoreCase);
         }
 
         private Request CreatePutRequest(Uri url, string contentType, string content)
@@ -345,10 +356,10 @@ namespace ValtaNex
                     content);
             }
 
-            // A missing ETag header makes First throw, as in UpdateEntry.
-            var etag = response.Headers.First(h => h.Name == "ETag").Value;
+            // A missing ETag header gives an empty one, as in UpdateEntry.
+            var etag = response.Headers.FirstOrDefault(h => IsHeader(h, "ETag"))?.Value ?? string.Empty;
 
-            var locationHeader = response.Headers.FirstOrDefault(h => h.Name == "Location");
+            var locationHeader = response.Headers.FirstOrDefault(h => IsHeader(h, "Location"));
             // The href falls back to the request URL and is then cut to path and query.
             var href = locationHeader == null ? url.ToString() : locationHeader.Value;
             if (Uri.IsWellFormedUriString(href, UriKind.Absolute))

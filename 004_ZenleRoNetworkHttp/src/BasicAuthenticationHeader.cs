@@ -21,9 +21,8 @@ namespace ZenleRo.Network.Http
         private static string CreateToken(string username, string password)
         {
             var credentials = username + ':' + password;
-            // Encoding.ASCII turns characters outside ASCII into '?', so such credentials lose
-            // information; "a:b" becomes "YTpi".
-            return Convert.ToBase64String(Encoding.ASCII.GetBytes(credentials));
+            // UTF-8 keeps characters outside ASCII, such as accented letters; "a:b" becomes "YTpi".
+            return Convert.ToBase64String(Encoding.UTF8.GetBytes(credentials));
         }
     }
 }

@@ -2,6 +2,8 @@ using System;
 using System.Collections.Generic;
 using System.IO;
 using System.Linq;
+using System.Net;
+using System.Xml.Linq;
 using ValtaNex;
 using Xunit;
 using ZenleRo.Functional;
@@ -44,10 +46,13 @@ namespace DalveDex.Tests.Dav
 
             var response = client.Execute(new Request(uri, "PROPPATCH", new List<Header> { new BasicAuthenticationHeader(TestServer.User, TestServer.Password) }, Content.FromUtf8String(body)));
             var refused = client.Execute(new Request(uri, "PROPFIND", new List<Header> { new BasicAuthenticationHeader(TestServer.User, "wrong") }, Content.None()));
+            File.AppendAllText(Path.Combine(_server.Data, "users"), "\njörg:Kennwört");
+            var accented = client.Execute(new Request(uri, "PROPFIND", new List<Header> { new BasicAuthenticationHeader("jörg", "Kennwört") }, Content.None()));
 
             Assert.Equal(207, response.StatusCode);
             Assert.Equal("Büro", File.ReadAllText(Path.Combine(_server.UserFolder, "calendars", "home", ".displayname")));
             Assert.Equal(401, refused.StatusCode);
+            Assert.Equal(207, accented.StatusCode);
         }
 
         [Fact]
@@ -73,6 +78,8 @@ namespace DalveDex.Tests.Dav
 
             client.UpdateCalendarName(home, "Privat");
             Assert.Contains(client.FetchCalendars(), c => c.DisplayName == "Privat" && c.Href == home.Href);
+            var gone = new DavEntry(home.Href.Replace("home", "gone"), "");
+            Assert.Equal(404, Assert.Throws<XDavException>(() => client.UpdateCalendarName(gone, "Alt")).StatusCode);
         }
 
         [Fact]
@@ -90,6 +97,61 @@ namespace DalveDex.Tests.Dav
 
             client.DeleteContact(updated);
             Assert.Empty(client.FetchContacts());
+        }
+
+        /// <summary>
+        /// Answers as servers unlike the stand-in do: header names in lower case, as over HTTP/2,
+        /// and getlastmodified in a propstat of its own with status 404. With loseReply, a PUT is
+        /// stored but its reply is lost.
+        /// </summary>
+        private class OtherServerHttpClient : IHttpClient
+        {
+            private readonly bool _loseReply;
+
+            public OtherServerHttpClient(bool loseReply) => _loseReply = loseReply;
+
+            public Response Execute(Request request)
+            {
+                var response = new DefaultHttpClient().Execute(request);
+                if (_loseReply && request.Method == "PUT")
+                {
+                    throw new WebException("The operation has timed out", WebExceptionStatus.Timeout);
+                }
+
+                var content = response.Content;
+                if (request.Method == "PROPFIND")
+                {
+                    var root = XElement.Load(content.Stream);
+                    foreach (var propstat in root.Descendants(Dav("propstat")).ToList())
+                    {
+                        propstat.Element(Dav("prop")).Element(Dav("getlastmodified")).Remove();
+                        propstat.AddAfterSelf(new XElement(Dav("propstat"),
+                            new XElement(Dav("prop"), new XElement(Dav("getlastmodified"))),
+                            new XElement(Dav("status"), "HTTP/1.1 404 Not Found")));
+                    }
+
+                    content = Content.FromUtf8String(root.ToString());
+                }
+
+                return new Response(response.StatusCode, response.ReasonPhrase, content,
+                    response.Headers.Select(h => new Header(h.Name.ToLowerInvariant(), h.Value)).ToList());
+            }
+
+            private static XName Dav(string name) => XName.Get(name, "DAV:");
+        }
+
+        [Fact]
+        public void CardDavReadsRepliesOfOtherServersAndAddsOnceWhenTheReplyIsLost()
+        {
+            CardDavClient Client(bool loseReply) => new CardDavClient(_server.AddressBookUri, TestServer.User, TestServer.Password, new OtherServerHttpClient(loseReply), Optional.None<string>());
+
+            var added = new RetryingCardDavClient(Client(false), 4).AddContact("BEGIN:VCARD\r\nVERSION:3.0\r\nFN:Max\r\nEND:VCARD\r\n");
+            var listed = Client(false).FetchContacts().Single();
+            Assert.Equal(added, new DavEntry(listed.Href, listed.Etag));
+            Assert.Equal(DateTime.MinValue, listed.LastModified);
+
+            Assert.Throws<WebException>(() => new RetryingCardDavClient(Client(true), 4).AddContact("BEGIN:VCARD\r\nVERSION:3.0\r\nFN:Moritz\r\nEND:VCARD\r\n"));
+            Assert.Equal(2, Directory.GetFiles(Path.Combine(_server.UserFolder, "addressBooks", "default"), "*.vcf").Length);
         }
 
         [Fact]
