@@ -512,9 +512,7 @@ namespace Setup
 
             try
             {
-                // The licence view takes the text box value, trimmed, as the install folder. This
-                // overwrites the value that ValidateInstallPath stored.
-                Utility.InstallFolder = _parentVM.ViewModelIntroDataObject.InstallLocationText.Trim();
+                // The install folder stays as ValidateInstallPath stored it, with the product folder.
                 _parentVM.HeaderText = TryFindResource("String_License_Header", string.Empty);
                 _parentVM.ViewModelAgreementDataObject.Show = Visibility.Visible;
                 _parentVM.ButtonForwardWidth = 160;
@@ -644,8 +642,8 @@ namespace Setup
 
         private void WorkerDoWork(object sender, DoWorkEventArgs e)
         {
-            // Every exception is caught and logged inside this handler. RunWorkerCompleted
-            // therefore never sees e.Error and takes its normal path even after a failed step.
+            // Every exception is logged here and passed on, so RunWorkerCompleted sees it in
+            // e.Error and shows the failure instead of the success view.
             try
             {
                 switch (_currentInstallOption)
@@ -670,6 +668,7 @@ namespace Setup
             catch (Exception ex)
             {
                 LogManager.LogError("MainWindow, WorkerDoWork: " + ex.Message);
+                throw;
             }
         }
 
@@ -688,6 +687,13 @@ namespace Setup
                 // InstallSoftware task shows the success view. Update and Uninstall end the
                 // process.
                 _bgWorker.CancelAsync();
+                if (e.Error != null)
+                {
+                    _currentSetupView = SetupView.InstallFailed;
+                    SetLayout(_currentSetupView);
+                    return;
+                }
+
                 if (_currentInstallOption == InstallOption.Install && _currentTask == Task.InstallSoftware)
                 {
                     LogManager.LogInfo("Install completed");
@@ -809,7 +815,8 @@ namespace Setup
                 if (_myInstallerData != null)
                 {
                     // current drive letters, sorrounded by backslash
-                    if (!_myInstallerData.ListDrivesPC.Contains(driveLetter.ToUpper()))
+                    driveLetter = driveLetter.ToUpper();
+                    if (!_myInstallerData.ListDrivesPC.Contains(driveLetter))
                     {
                         LightBoxInvalidInstallPath();
                         return false;
@@ -853,8 +860,8 @@ namespace Setup
 
         /// <summary>
         /// An existing folder is tested by creating and deleting ua.txt. Access denial and other
-        /// failures each raise their own lightbox. Nothing is thrown back, so the caller carries
-        /// on.
+        /// failures each raise their own lightbox on the UI thread, and are thrown back, so the
+        /// installation stops.
         /// </summary>
         private void CreateInstallDirectory()
         {
@@ -868,11 +875,13 @@ namespace Setup
                 }
                 catch (UnauthorizedAccessException)
                 {
-                    LightBoxAccessDenied();
+                    Dispatcher.Invoke(() => LightBoxAccessDenied());
+                    throw;
                 }
                 catch (Exception)
                 {
-                    LightBoxInvalidInstallPath();
+                    Dispatcher.Invoke(() => LightBoxInvalidInstallPath());
+                    throw;
                 }
             }
             else
@@ -888,11 +897,13 @@ namespace Setup
                 }
                 catch (UnauthorizedAccessException)
                 {
-                    LightBoxAccessDenied();
+                    Dispatcher.Invoke(() => LightBoxAccessDenied());
+                    throw;
                 }
                 catch (Exception)
                 {
-                    LightBoxInvalidInstallPath();
+                    Dispatcher.Invoke(() => LightBoxInvalidInstallPath());
+                    throw;
                 }
             }
         }
@@ -1140,6 +1151,7 @@ namespace Setup
             catch (Exception ex)
             {
                 LogManager.LogError("InstallSoftwareFull: " + ex.Message);
+                throw;
             }
         }
 
@@ -1228,8 +1240,8 @@ namespace Setup
                 // 0% - 5%
                 //==============================
                 UpdateProgressbar(0, 5);
-                // During an update, the folder is probed or created first. Access problems only
-                // raise a dialog, and the steps go on.
+                // During an update, the folder is probed or created first. Access problems raise a
+                // dialog and stop the update.
                 CreateInstallDirectory();
                 LogManager.LogInfo("Start Update");
 
@@ -1351,6 +1363,7 @@ namespace Setup
             catch (Exception ex)
             {
                 LogManager.LogError("InstallSoftwarePartial: " + ex.Message);
+                throw;
             }
         }
 
@@ -1434,7 +1447,7 @@ namespace Setup
                 // checked.
                 string arguments = "advfirewall firewall add rule name=\"" + AppConstant.FirewallRule + "\" dir=in program=\"" + Path.Combine(Utility.InstallFolder, AppConstant.FilenameOldExe) + "\" action=allow";
                 LogManager.LogInfo("FirewallSettings INPUT || " + arguments);
-                Process process = new Process();
+                using Process process = new Process();
                 process.StartInfo.CreateNoWindow = true;
                 process.StartInfo.WindowStyle = ProcessWindowStyle.Hidden;
                 process.StartInfo.FileName = "netsh.exe";

@@ -233,6 +233,11 @@ namespace Setup
                 this.worker.CancelAsync();
                 MainWindow.setupView = SetupView.End;
                 this.SetLayout(MainWindow.setupView);
+                if (e.Error != null)
+                {
+                    this.parentVM.HeaderText = TryFindResource("String_UninstallFailed_Header", string.Empty);
+                    this.parentVM.ViewModelProgressbarDataObject.CheckerVisibility = Visibility.Collapsed;
+                }
             }
             catch (Exception ex)
             {
@@ -369,7 +374,8 @@ namespace Setup
 
         /// <summary>
         /// Steps run in a fixed order: stop the app before deleting its files, and delete the
-        /// uninstaller file last. Any exception ends all later steps and is only logged. Progress
+        /// uninstaller file last. Any exception ends all later steps, is logged and passed on to
+        /// RunWorkerCompleted, which then shows the end view as failed. Progress
         /// values between steps are fixed percentages, not measured work.
         /// </summary>
         private void UninstallSoftware()
@@ -407,6 +413,7 @@ namespace Setup
             catch (Exception ex)
             {
                 LogManager.LogError("UninstallSoftware: " + ex.Message);
+                throw;
             }
         }
 

@@ -8,7 +8,7 @@ namespace Setup.Common.DiskSpace
     /// </summary>
     public class DiskSpaceInfo
     {
-        public DiskSpaceInfo(Guid id, string totalSize, string freeSpace, int totalSizeKB, int freeSpaceKB, string driveType)
+        public DiskSpaceInfo(Guid id, string totalSize, string freeSpace, long totalSizeKB, long freeSpaceKB, string driveType)
         {
             Id = id;
             TotalSize = totalSize;
@@ -21,8 +21,8 @@ namespace Setup.Common.DiskSpace
         public Guid Id { get; }
         public string TotalSize { get; }
         public string FreeSpace { get; }
-        public int TotalSizeKB { get; }
-        public int FreeSpaceKB { get; }
+        public long TotalSizeKB { get; }
+        public long FreeSpaceKB { get; }
         public string DriveType { get; }
     }
 }

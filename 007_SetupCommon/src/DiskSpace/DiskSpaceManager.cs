@@ -25,20 +25,23 @@ namespace Setup.Common.DiskSpace
             try
             {
                 // Recieve all USB-drives
-                ManagementObjectSearcher objSearcher = new ManagementObjectSearcher("SELECT Caption, DeviceID FROM Win32_DiskDrive WHERE InterfaceType='USB'");
+                using ManagementObjectSearcher objSearcher = new ManagementObjectSearcher("SELECT Caption, DeviceID FROM Win32_DiskDrive WHERE InterfaceType='USB'");
+                using ManagementObjectCollection objDrives = objSearcher.Get();
                 // WMI links physical disk, partition and logical disk through two association
                 // classes, so each USB disk needs two nested lookups to reach its drive letters.
-                foreach (ManagementObject objDrive in objSearcher.Get())
+                foreach (ManagementObject objDrive in objDrives)
                 {
                     // Find mapping to partitions
-                    ManagementObjectSearcher objPatitionSearcher = new ManagementObjectSearcher("ASSOCIATORS OF {Win32_DiskDrive.DeviceID='" + objDrive["DeviceID"] + "'} WHERE AssocClass = Win32_DiskDriveToDiskPartition");
+                    using ManagementObjectSearcher objPatitionSearcher = new ManagementObjectSearcher("ASSOCIATORS OF {Win32_DiskDrive.DeviceID='" + objDrive["DeviceID"] + "'} WHERE AssocClass = Win32_DiskDriveToDiskPartition");
+                    using ManagementObjectCollection objPartitions = objPatitionSearcher.Get();
                     // One USB disk can hold several partitions, and each one may add a drive
                     // letter.
-                    foreach (ManagementObject objPartition in objPatitionSearcher.Get())
+                    foreach (ManagementObject objPartition in objPartitions)
                     {
                         // Find mapping to LogicalDisk
-                        ManagementObjectSearcher objLogicDriveSearcher = new ManagementObjectSearcher("ASSOCIATORS OF {Win32_DiskPartition.DeviceID='" + objPartition["DeviceID"] + "'} WHERE AssocClass = Win32_LogicalDiskToPartition");
-                        foreach (ManagementObject objLogicDrive in objLogicDriveSearcher.Get())
+                        using ManagementObjectSearcher objLogicDriveSearcher = new ManagementObjectSearcher("ASSOCIATORS OF {Win32_DiskPartition.DeviceID='" + objPartition["DeviceID"] + "'} WHERE AssocClass = Win32_LogicalDiskToPartition");
+                        using ManagementObjectCollection objLogicDrives = objLogicDriveSearcher.Get();
+                        foreach (ManagementObject objLogicDrive in objLogicDrives)
                         {
                             // The caption holds only the letter and colon, such as "E:". The
                             // backslash makes it match DriveInfo.Name ("E:\") for the Contains
@@ -197,7 +200,7 @@ namespace Setup.Common.DiskSpace
                                 type = "SYS";
                             // Sizes are stored twice: as display text, and as whole KB from
                             // integer division. For example, 1,048,575 bytes becomes 1023 KB.
-                            dictDrivesPC.Add(drive.Name, new DiskSpaceInfo(Guid.NewGuid(), ByteFormat(drive.TotalSize), ByteFormat(drive.TotalFreeSpace), (int)(drive.TotalSize / 1024), (int)(drive.TotalFreeSpace / 1024), type));
+                            dictDrivesPC.Add(drive.Name, new DiskSpaceInfo(Guid.NewGuid(), ByteFormat(drive.TotalSize), ByteFormat(drive.TotalFreeSpace), drive.TotalSize / 1024, drive.TotalFreeSpace / 1024, type));
                         }
                     }
                     catch (Exception ex)
@@ -251,7 +254,7 @@ namespace Setup.Common.DiskSpace
                                 }
                                 // Dictionary.Add throws on a duplicate key, but
                                 // DriveInfo.GetDrives returns each drive name only once.
-                                dictDrivesPC.Add(drive.Name, new DiskSpaceInfo(Guid.NewGuid(), ByteFormat(drive.TotalSize), ByteFormat(drive.TotalFreeSpace), (int)(drive.TotalSize / 1024), (int)(drive.TotalFreeSpace / 1024),driveType));
+                                dictDrivesPC.Add(drive.Name, new DiskSpaceInfo(Guid.NewGuid(), ByteFormat(drive.TotalSize), ByteFormat(drive.TotalFreeSpace), drive.TotalSize / 1024, drive.TotalFreeSpace / 1024,driveType));
                             }
                         }
                     }

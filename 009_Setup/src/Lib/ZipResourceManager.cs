@@ -47,6 +47,10 @@ namespace Setup.Lib
             try
             {
                 Stream resStream = Assembly.GetExecutingAssembly().GetManifestResourceStream(resourceName);
+                if (resStream == null)
+                {
+                    throw new Exception("Resource not found: " + resourceName);
+                }
                 // FileMode.Create replaces an existing file or creates a new one. The containing
                 // folder must already exist.
                 FileStream fileStream = new FileStream(destinationPath, FileMode.Create, FileAccess.Write);
@@ -118,14 +122,18 @@ namespace Setup.Lib
                     writeStream.Write(buffer, 0, bytesRead);
                     bytesRead = readStream.Read(buffer, 0, bufferSize);
                 }
-
-                // Both streams are closed here, so callers must not use them afterwards.
-                readStream.Close();
-                writeStream.Close();
             }
             catch (Exception ex)
             {
                 LogManager.LogError("ReadWriteStream " + ex.Message);
+                throw;
+            }
+            finally
+            {
+                // Both streams are closed here, also after a failure, so callers must not use them
+                // afterwards.
+                readStream.Close();
+                writeStream.Close();
             }
         }
 

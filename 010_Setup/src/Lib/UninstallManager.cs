@@ -75,9 +75,9 @@ namespace Setup.Lib
                                         // GetFiles returns full paths, so Combine returns the file
                                         // path unchanged.
                                         var fullFilePath = Path.Combine(userAppDataPath, file);
-                                        // Only files whose extension is exactly ".pst"
-                                        // (case-sensitive) are kept.
-                                        if (Path.GetExtension(fullFilePath) != ".pst")
+                                        // Only files whose extension is ".pst", in any letter
+                                        // case, are kept.
+                                        if (!string.Equals(Path.GetExtension(fullFilePath), ".pst", StringComparison.OrdinalIgnoreCase))
                                             File.Delete(fullFilePath);
                                     }
                                 }

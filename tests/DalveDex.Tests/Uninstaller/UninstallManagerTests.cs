@@ -17,8 +17,8 @@ namespace DalveDex.Tests.Uninstaller
         public void UninstallRemovesWhatTheInstallerLeftButKeepsPstFiles()
         {
             string install = Path.Combine(Folder, "Programme", "Brirenix", "DalveDex"), launcher = Path.Combine(install, AppConstant.FilenameExeStarter);
-            string userData = Path.Combine(Folder, "home", ".config", "Brirenix", "DalveDex"), kept = Path.Combine(userData, "Archiv.pst"), otherUser = Path.Combine(Folder, "other", ".config", "Brirenix");
-            foreach (var file in new[] { launcher, Path.Combine(install, "x86", "DalveDex.exe"), kept, Path.Combine(userData, "settings.xml"), Path.Combine(otherUser, "DalveDex Sync", "settings.xml"),
+            string userData = Path.Combine(Folder, "home", ".config", "Brirenix", "DalveDex"), kept = Path.Combine(userData, "Archiv.pst"), keptUpper = Path.Combine(userData, "Alt.PST"), otherUser = Path.Combine(Folder, "other", ".config", "Brirenix");
+            foreach (var file in new[] { launcher, Path.Combine(install, "x86", "DalveDex.exe"), kept, keptUpper, Path.Combine(userData, "settings.xml"), Path.Combine(otherUser, "DalveDex Sync", "settings.xml"),
                 Path.Combine(Folder, "ProgramData", "Brirenix", "DalveDex", AppConstant.FilenameExeUninstaller), Path.Combine(Folder, "tmp", "setup", "syncsetup.exe"), Path.Combine(Folder, "tmp", "other", "file") })
             {
                 Directory.CreateDirectory(Path.GetDirectoryName(file));
@@ -64,7 +64,7 @@ namespace DalveDex.Tests.Uninstaller
             Assert.False(File.Exists(Path.Combine(Folder, "DalveDex.lnk")));
             Assert.False(Directory.Exists(Path.Combine(Folder, "DalveDex")));
             Assert.Empty(Directory.GetDirectories(Path.Combine(Folder, "registry"), "dalvedex", SearchOption.AllDirectories));
-            Assert.Equal(new[] { kept }, Directory.GetFiles(userData));
+            Assert.Equal(new[] { keptUpper, kept }, Directory.GetFiles(userData).OrderBy(f => f, StringComparer.Ordinal));
             Assert.False(Directory.Exists(otherUser));
             Assert.Equal(new[] { "other" }, Directory.GetDirectories(Path.Combine(Folder, "tmp")).Select(Path.GetFileName));
             Assert.True(File.Exists(Path.Combine(Folder, "tmp", AppConstant.LogUninstall)));
