@@ -10,7 +10,7 @@ namespace DalveDex.Configuration
         /// <summary>
         /// Update information is fetched from this address.
         /// </summary>
-        public const string UpdateXml = "http://www.mailprovider.example/service/redir/emailcenter_sync_client_update_xdav.htm";
+        public const string UpdateXml = "https://www.mailprovider.example/service/redir/emailcenter_sync_client_update_xdav.htm";
         public const string Imprint = "http://www.mailprovider.example/service/redir/emailcenter_sync_client_impressum.htm";
     }
 }

@@ -200,7 +200,8 @@ namespace DalveDex.Outlook
                 GetStore().GetRootFolder().Folders.Add(folderName, RedemptionOutlook.OlDefaultFolders.olFolderCalendar);
             calendarFolder.UserDefinedProperties.Add(calendarId, RedemptionOutlook.OlUserPropertyType.olYesNo);
             calendarFolder.UserDefinedProperties.Add(IsDalveDexCalendarUserProperty, RedemptionOutlook.OlUserPropertyType.olYesNo);
-            calendarGroup.NavigationFolders.Add(calendarFolder);
+            // Without a calendar group the folder stays ungrouped.
+            calendarGroup?.NavigationFolders.Add(calendarFolder);
 
             return calendarFolder;
         }
@@ -213,7 +214,9 @@ namespace DalveDex.Outlook
             // The store is the default store if any root folder carries the calendar marker,
             // otherwise the PST data file, so deletion only looks at the store where calendars
             // were created.
-            foreach (RedemptionOutlook.MAPIFolder folder in GetStore(IsDalveDexCalendarUserProperty).GetRootFolder().Folders)
+            // The folders are listed before any is deleted, so a deletion shifts no folder past the
+            // loop.
+            foreach (RedemptionOutlook.MAPIFolder folder in GetStore(IsDalveDexCalendarUserProperty).GetRootFolder().Folders.Cast<RedemptionOutlook.MAPIFolder>().ToList())
             {
                 Logger.Trace("Inspecting folder {0}", string.Copy(folder.Name ?? ""));
 

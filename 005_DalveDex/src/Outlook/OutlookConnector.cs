@@ -253,7 +253,9 @@ namespace DalveDex.Outlook
             folder.UserDefinedProperties.Add(IsDalveDexCalendarUserProperty, Outlook.OlUserPropertyType.olYesNo);
             folder.UserDefinedProperties.AddCalendarName(folderName);
 
-            calendarGroup.NavigationFolders.Add(folder);
+            // Without a calendar group the folder stays ungrouped; a later fetch adds it once the
+            // group exists.
+            calendarGroup?.NavigationFolders.Add(folder);
 
             return folder;
         }
@@ -268,7 +270,9 @@ namespace DalveDex.Outlook
             Logger.Trace("Listing all folders from Outlook");
             // Passing the marker lets GetStore prefer the default store when it already holds a
             // marked folder.
-            foreach (Outlook.MAPIFolder folder in GetStore(IsDalveDexCalendarUserProperty).GetRootFolder().Folders)
+            // The folders are listed before any is deleted, so a deletion shifts no folder past the
+            // loop.
+            foreach (Outlook.MAPIFolder folder in GetStore(IsDalveDexCalendarUserProperty).GetRootFolder().Folders.Cast<Outlook.MAPIFolder>().ToList())
             {
                 Logger.Trace("Inspecting folder {0}", (String) (folder.Name ?? "").Clone());
                 // Check if its one of ours..

@@ -111,7 +111,7 @@ namespace DalveDex.Outlook
 
 			// The key is opened writable under the current user; if it is absent, the version is
 			// treated as not installed.
-			var setupKey = Registry.CurrentUser.OpenSubKey(OutlookSetupRegistryKey.Replace("$VERSION$", versionString), true);
+			using var setupKey = Registry.CurrentUser.OpenSubKey(OutlookSetupRegistryKey.Replace("$VERSION$", versionString), true);
 			if (setupKey == null)
 			{
 				Logger.Error("Outlook setup key not found while trying to setup email profile.");

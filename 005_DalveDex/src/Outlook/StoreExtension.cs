@@ -10,8 +10,8 @@ namespace DalveDex.Outlook
         {
             var filePath = store.FilePath;
             // A store with no file path also counts as offline, not only one whose file ends in
-            // .ost. The extension match is case-sensitive.
-            return string.IsNullOrEmpty(filePath) || System.IO.Path.GetExtension(filePath) ==  OfflineDataFileExtension;
+            // .ost. The extension matches in any letter case, as Windows file names do.
+            return string.IsNullOrEmpty(filePath) || string.Equals(System.IO.Path.GetExtension(filePath), OfflineDataFileExtension, System.StringComparison.OrdinalIgnoreCase);
         }
     }
 }

@@ -1,4 +1,5 @@
 using System;
+using System.Net;
 using System.Windows;
 using NLog;
 using DalveDex.Credential;
@@ -13,6 +14,7 @@ namespace DalveDex.Ui
         private readonly SettingsWindow _settingsWindow;
         private readonly string _emailSuffix;
         private readonly ILoginManager _loginManager;
+        private readonly EventHandler _closeOnLogout;
         private static readonly Logger Logger = LogManager.GetCurrentClassLogger();
         
         public CredentialInput(string currentUsername, ISyncEngine syncEngine, string emailSuffix, ILoginManager loginManager, SettingsWindow settingsWindow)
@@ -24,7 +26,8 @@ namespace DalveDex.Ui
             _syncEngine.DisablePeriodicSync();
             _emailSuffix = emailSuffix;
             _loginManager = loginManager;
-            _loginManager.BeforeLogout += (sender, e) => Close();
+            _closeOnLogout = (sender, e) => Close();
+            _loginManager.BeforeLogout += _closeOnLogout;
             _settingsWindow = settingsWindow;
             usernameTextBox.Text = currentUsername;
             usernameTextBox.Focus();
@@ -62,12 +65,25 @@ namespace DalveDex.Ui
                 this.ShowDialog();
                 usernameTextBox.Focus();
             }
+            catch (WebException)
+            {
+                // The server was not reached, so the credentials were never judged.
+                Logger.Debug("Server Error");
+                this.Hide();
+                _settingsWindow.ShowLightbox("Der Server ist derzeit nicht erreichbar. Bitte versuchen Sie es " +
+                    "später erneut.", "DalveDex",
+                    LightBoxDialogStyle.Warning, "OK");
+                this.ShowDialog();
+                usernameTextBox.Focus();
+            }
         }
         
         private void Window_Closed(object sender, EventArgs e)
         {
             // This runs on every close (OK, cancel, or the logout-triggered close), so syncing is
             // always resumed: on the engine the dialog paused, or after a login on the new one.
+            // The closed dialog stops listening for a logout.
+            _loginManager.BeforeLogout -= _closeOnLogout;
             _syncEngine.Enabled = true;
             _syncEngine.EnablePeriodicSync();
         }

@@ -178,7 +178,7 @@ namespace DalveDex.Ui
             _configurationManager = new ConfigurationManager(configurationStore, _loginManager, new AteClientIdFactory(), emailAccountManager, _outlookConnector);
             _configurationManager.ConfigurationChanged += _configurationManager_ConfigurationChanged;
 
-            _autoUpdater = new AutoUpdater(new Updater(_httpClient, new Uri("http://www.mailhost.example/service/redir/emailcenter_sync_client_update_xdav.htm"), _softwareVersion), OnNewVersionAvailable, OnUpdateStarted);
+            _autoUpdater = new AutoUpdater(new Updater(_httpClient, new Uri("https://www.mailhost.example/service/redir/emailcenter_sync_client_update_xdav.htm"), _softwareVersion), OnNewVersionAvailable, OnUpdateStarted);
 
             _loginManager.OnLogin += _loginManager_OnLogin;
             _loginManager.BeforeLogout += LoginManagerBeforeLogout;
@@ -197,6 +197,7 @@ namespace DalveDex.Ui
             };
 
             _loginWindow.LightboxOpened += _LightboxOpened;
+            _loginWindow.LightboxClosed += _LightboxClosed;
 
             Logger.Trace("Checking for another running instance...");
 
@@ -206,6 +207,7 @@ namespace DalveDex.Ui
                 _shutsDown = true;
                 _loginWindow.ShowLightbox("DalveDex läuft bereits.", "Fehler", LightBoxDialogStyle.Error, "OK");
                 Application.Current.Shutdown();
+                return;
             }
             else
             {
@@ -222,6 +224,7 @@ namespace DalveDex.Ui
 
                 _loginWindow.ShowLightbox("Es wurde kein installiertes Outlook gefunden. Bitte installieren Sie Outlook und starten Sie DalveDex erneut.", "DalveDex", LightBoxDialogStyle.Error, "OK");
                 Application.Current.Shutdown();
+                return;
             }
             else
             {
@@ -252,6 +255,9 @@ namespace DalveDex.Ui
 
         private void _LightboxClosed(object sender, EventArgs e)
         {
+            if (_trayIcon == null)
+                return;
+
             ResetTrayIcon();
             Dispatcher.BeginInvoke(new Action(UpdateMenuItems));
         }

@@ -249,6 +249,7 @@ namespace DalveDex.Ui
             };
 
             _loginWindow.LightboxOpened += _LightboxOpened;
+            _loginWindow.LightboxClosed += _LightboxClosed;
 
             // This check runs after the login window is built, because the warning below is shown
             // through it.
@@ -260,9 +261,10 @@ namespace DalveDex.Ui
 
                 _loginWindow.ShowLightbox("DalveDex läuft bereits.", "Fehler", LightBoxDialogStyle.Warning, "OK");
 
-                // Shutdown does not end the constructor. The Outlook checks below still run, and
-                // _shutsDown makes OnStartup return early.
+                // Shutdown does not end the constructor, so it returns here; _shutsDown makes
+                // OnStartup return early.
                 Current.Shutdown();
+                return;
             }
             else
             {
@@ -280,6 +282,7 @@ namespace DalveDex.Ui
                     "DalveDex", LightBoxDialogStyle.Warning, "OK");
 
                 Current.Shutdown();
+                return;
             }
             else
             {
@@ -314,7 +317,11 @@ namespace DalveDex.Ui
         private void _LightboxClosed(object sender, EventArgs e)
         {
             // Restores the icon for the current login state, replacing the info or warning icon
-            // set in _LightboxOpened.
+            // set in _LightboxOpened. As there, a lightbox closed in the constructor finds no
+            // tray icon yet.
+            if (_trayIcon == null)
+                return;
+
             _resetTrayIcon();
             Dispatcher.BeginInvoke(new Action(UpdateMenuItems));
         }

@@ -116,6 +116,12 @@ namespace DalveDex.Update
             var tempFile = Path.Combine(Path.GetTempPath(), Guid.NewGuid() + extension);
             Logger.Debug("Downloading update from {0} to {1}", latestAvailableVersion.Url, tempFile);
             var response = _httpClient.Execute(new Request(new Uri(latestAvailableVersion.Url), "GET", Headers.None, Content.None()));
+            if (response.StatusCode != 200)
+            {
+                Logger.Warn("Update download failed: Got {0} {1} from {2}", response.StatusCode, response.ReasonPhrase, latestAvailableVersion.Url);
+                throw new UpdateCheckFailedException(response.ReasonPhrase);
+            }
+
             File.WriteAllBytes(tempFile, response.Content.ToByteArray());
             Logger.Debug("Update download complete");
             return tempFile;

@@ -3,6 +3,7 @@ using System.IO;
 using System.Linq;
 using System.Threading;
 using DalveDex.Sync;
+using DalveDex.Sync.Datatypes.Calendars;
 using Xunit;
 
 namespace DalveDex.Tests.Sync
@@ -61,6 +62,28 @@ namespace DalveDex.Tests.Sync
             // The read-only calendar gets no folder and is not written to.
             Assert.Null(OutlookView.Folder("holidays"));
             Assert.Equal(new[] { "newyear.ics" }, Directory.GetFiles(Calendar("holidays"), "*.ics").Select(Path.GetFileName));
+        }
+
+        [Fact]
+        public void AnEventCopiedInOutlookIsUploadedAsNewWhileTheOriginalKeepsItsServerEvent()
+        {
+            ServerEvent("home", "dentist.ics", "Zahnarzt");
+            var engine = _tray.BuildSyncEngine();
+            engine.Synchronize();
+            var original = OutlookView.Items("home").Single();
+            // A copy made in Outlook keeps the original's properties, its server href among them.
+            var copy = OutlookView.NewItem("home", 1);
+            copy.Subject = "Zahnarzt (Kopie)";
+            copy.Start = original.Start;
+            new OutlookCalendarSyncItem(copy) { Href = new OutlookCalendarSyncItem(original).Href }.SaveChangesToOutlook();
+            // Moved out and back again, the original now comes after its copy.
+            original.Move(OutlookView.Folder("Calendar")).Move(OutlookView.Folder("home"));
+            engine.Synchronize();
+
+            Assert.Equal(new[] { "Zahnarzt", "Zahnarzt (Kopie)" }, Subjects("home"));
+            Assert.Contains("SUMMARY:Zahnarzt", File.ReadAllText(Path.Combine(Calendar("home"), "dentist.ics")));
+            var uploaded = Directory.GetFiles(Calendar("home"), "*.ics").Single(f => !f.EndsWith("dentist.ics"));
+            Assert.Contains("SUMMARY:Zahnarzt (Kopie)", File.ReadAllText(uploaded));
         }
 
         [Fact]

@@ -21,6 +21,16 @@ namespace DalveDex.Tests.Sync
                 Assert.NotNull(OutlookView.Folder("home"));
                 Assert.Single(OutlookView.Items("Brirenix Kontakte"));
 
+                // A sync that fails, here on a changed password, leaves the local data in place.
+                var rejected = tray.BuildSyncEngine("changed");
+                var failed = new ManualResetEventSlim();
+                rejected.SyncFailed += (s, e) => failed.Set();
+                rejected.StartSyncAndPurge();
+                Assert.True(failed.Wait(TimeSpan.FromSeconds(30)));
+                Assert.True(SpinWait.SpinUntil(() => !rejected.IsSyncAndPurging, TimeSpan.FromSeconds(30)));
+                Assert.NotNull(OutlookView.Folder("home"));
+                Assert.True(tray.ConfigurationManager.LastCalendarSync.IsSome);
+
                 engine.StartSyncAndPurge();
                 Assert.True(SpinWait.SpinUntil(() => !engine.IsSyncAndPurging && tray.ConfigurationManager.LastCalendarSync.IsNone, TimeSpan.FromSeconds(30)));
 

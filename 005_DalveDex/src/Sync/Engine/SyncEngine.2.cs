@@ -126,8 +126,9 @@ namespace DalveDex.Sync.Engine {
 					OnSyncFailed(SyncFailedReason.MapiBlocked);
 				}
 				else {
-					// Other COM errors were not reported through OnSyncFailed, so the running flag
-					// stays set.
+					// Other COM errors are reported through OnSyncFailed, which clears the running
+					// flag, and rethrown.
+					OnSyncFailed(SyncFailedReason.Unspecified);
 					throw;
 				}
 			}
@@ -202,18 +203,24 @@ namespace DalveDex.Sync.Engine {
 		#region class functions
 
 		/// <summary>
-		/// Runs a sync, then deletes the local address book and calendar group and forgets both
-		/// last-sync times, so the next sync starts from DateTime.MinValue.
+		/// Runs a sync and, once it finished, deletes the local address book and calendar group and
+		/// forgets both last-sync times, so the next sync starts from DateTime.MinValue.
 		/// </summary>
 		private void SyncAndPurge() {
 			IsSyncAndPurging = true;
 			Logger.Debug("Syncing and purging");
+			// Purging runs only after a sync that finished, not when Synchronize failed or returned
+			// early because it was disabled or already running.
+			var synced = false;
+			EventHandler onSyncFinished = (sender, e) => synced = true;
+			SyncFinished += onSyncFinished;
 			Synchronize();
-			// Purging runs even when Synchronize returned early because it was disabled or already
-			// running.
-			PurgeLocalItems();
-			_configurationManager.LastContactSync = Optional.None<DateTime>();
-			_configurationManager.LastCalendarSync = Optional.None<DateTime>();
+			SyncFinished -= onSyncFinished;
+			if (synced) {
+				PurgeLocalItems();
+				_configurationManager.LastContactSync = Optional.None<DateTime>();
+				_configurationManager.LastCalendarSync = Optional.None<DateTime>();
+			}
 			IsSyncAndPurging = false;
 		}
 
@@ -477,7 +484,7 @@ namespace DalveDex.Sync.Engine {
 		/// pushed as new events.
 		/// </summary>
 		private void ClearCopiedEventsHeaders(IEnumerable<DetailedDavEntry> calendars) {
-			var CalendarItemHrefCreationTime = new Dictionary<string, DateTime>();
+			var CalendarItemHrefCreationTime = new Dictionary<string, IOutlookCalendarSyncItem>();
 
 			var allOutlookCalendarItems = getAllOutlookCalendarSyncItems(calendars).ToList();
 
@@ -486,17 +493,20 @@ namespace DalveDex.Sync.Engine {
 				itemsFlagged = false;
 				foreach(var outlookCalendarSyncItem in allOutlookCalendarItems.Where(outlookCalendarSyncItem => !string.IsNullOrEmpty(outlookCalendarSyncItem.Href))) {
 					if(CalendarItemHrefCreationTime.ContainsKey(outlookCalendarSyncItem.Href)) {
-						if(outlookCalendarSyncItem.CalEvent.CreationTime >= CalendarItemHrefCreationTime[outlookCalendarSyncItem.Href]) {
+						// The item recorded for its Href is the original and keeps it.
+						if(CalendarItemHrefCreationTime[outlookCalendarSyncItem.Href] == outlookCalendarSyncItem)
+							continue;
+						if(outlookCalendarSyncItem.CalEvent.CreationTime >= CalendarItemHrefCreationTime[outlookCalendarSyncItem.Href].CalEvent.CreationTime) {
 							outlookCalendarSyncItem.RemoveHref();
 							_outlookConnector.UpdateEvent(outlookCalendarSyncItem);
 						}
 						else {
-							CalendarItemHrefCreationTime[outlookCalendarSyncItem.Href] = outlookCalendarSyncItem.CalEvent.CreationTime;
+							CalendarItemHrefCreationTime[outlookCalendarSyncItem.Href] = outlookCalendarSyncItem;
 							itemsFlagged = true;
 						}
 					}
 					else
-						CalendarItemHrefCreationTime.Add(outlookCalendarSyncItem.Href, outlookCalendarSyncItem.CalEvent.CreationTime);
+						CalendarItemHrefCreationTime.Add(outlookCalendarSyncItem.Href, outlookCalendarSyncItem);
 				}
 			} while(itemsFlagged == true);
 		}

@@ -209,7 +209,8 @@ namespace DalveDex.Sync.Engine
             }
             catch (COMException comex)
             {
-                // This error code is reported as MapiBlocked and swallowed.
+                // This error code is reported as MapiBlocked and swallowed; any other is reported
+                // as unspecified and rethrown.
                 if (comex.ErrorCode == -2147221246)
                 {
                     Logger.Error("MAPI blocked: Received corresponding COMException");
@@ -217,6 +218,7 @@ namespace DalveDex.Sync.Engine
                 }
                 else
                 {
+                    OnSyncFailed(SyncFailedReason.Unspecified);
                     throw;
                 }
             }
@@ -297,13 +299,22 @@ namespace DalveDex.Sync.Engine
             IsSyncAndPurging = true;
             Logger.Debug("Syncing and purging");
             // Synchronize runs first so local changes reach the server before the local data is
-            // deleted.
+            // deleted. Only a sync that finished allows the purge: one that failed, was disabled
+            // or met another running sync may have left local changes behind.
+            var synced = false;
+            EventHandler onSyncFinished = (sender, e) => synced = true;
+            SyncFinished += onSyncFinished;
             Synchronize();
-            PurgeLocalItems();
-            // Clearing both times makes the next sync compare against DateTime.MinValue and
-            // rebuild local data from the server.
-            _configurationManager.LastContactSync = Optional.None<DateTime>();
-            _configurationManager.LastCalendarSync = Optional.None<DateTime>();
+            SyncFinished -= onSyncFinished;
+            if (synced)
+            {
+                PurgeLocalItems();
+                // Clearing both times makes the next sync compare against DateTime.MinValue and
+                // rebuild local data from the server.
+                _configurationManager.LastContactSync = Optional.None<DateTime>();
+                _configurationManager.LastCalendarSync = Optional.None<DateTime>();
+            }
+
             IsSyncAndPurging = false;
         }
 
@@ -454,8 +465,9 @@ namespace DalveDex.Sync.Engine
         /// <param name="calendars">Remote calendars</param>
         private void ClearCopiedEventsHeaders(IEnumerable<DetailedDavEntry> calendars)
         {
-            // Maps each Href to the earliest creation time recorded for it; kept across passes.
-            Dictionary<string, DateTime> seenCalendarHrefs = new Dictionary<string, DateTime>();
+            // Maps each Href to the item with the earliest creation time met for it; kept across
+            // passes.
+            Dictionary<string, IOutlookCalendarSyncItem> seenCalendarHrefs = new Dictionary<string, IOutlookCalendarSyncItem>();
             // Events from all calendars go into one list, so an Href is compared across calendars
             // as well.
             List<IOutlookCalendarSyncItem> outlookCalendarSyncItems = getAllOutlookCalendarSyncItems(calendars).ToList();
@@ -472,8 +484,12 @@ namespace DalveDex.Sync.Engine
                     // With equal creation times the item met later in the list counts as the copy.
                     if (seenCalendarHrefs.ContainsKey(outlookCalendarSyncItem.Href))
                     {
+                        // The item recorded for its Href is the original and keeps it.
+                        if (seenCalendarHrefs[outlookCalendarSyncItem.Href] == outlookCalendarSyncItem)
+                            continue;
+
                         // is the case if one calendar event is duplicated
-                        if (outlookCalendarSyncItem.CalEvent.CreationTime >= seenCalendarHrefs[outlookCalendarSyncItem.Href])
+                        if (outlookCalendarSyncItem.CalEvent.CreationTime >= seenCalendarHrefs[outlookCalendarSyncItem.Href].CalEvent.CreationTime)
                         {
                             // if this even is newer than the seen one, this is the one copied
                             outlookCalendarSyncItem.RemoveHref();
@@ -484,13 +500,13 @@ namespace DalveDex.Sync.Engine
                         else
                         {
                             // if the seen event is newer, the seen one is the copy and is cleared in the next pass
-                            seenCalendarHrefs[outlookCalendarSyncItem.Href] = outlookCalendarSyncItem.CalEvent.CreationTime;
+                            seenCalendarHrefs[outlookCalendarSyncItem.Href] = outlookCalendarSyncItem;
                             change = true;
                         }
                     }
                     else
                     {
-                        seenCalendarHrefs.Add(outlookCalendarSyncItem.Href, outlookCalendarSyncItem.CalEvent.CreationTime);
+                        seenCalendarHrefs.Add(outlookCalendarSyncItem.Href, outlookCalendarSyncItem);
                     }
                 }
             } while (change);

@@ -68,8 +68,13 @@ namespace DalveDex.Ui.Tray
         private void SetTrayIcon(BitmapSource icon)
         {
             // IconSource belongs to the UI thread, so the change is marshalled through the icon's
-            // dispatcher; Invoke blocks the timer thread until it is applied.
-            _taskbarIcon.Dispatcher.Invoke(new Action(() => _taskbarIcon.IconSource = icon));
+            // dispatcher; Invoke blocks the timer thread until it is applied. A sync frame that
+            // arrives after OnStop stopped the timer is dropped, so the normal icon stays.
+            _taskbarIcon.Dispatcher.Invoke(new Action(() =>
+            {
+                if (_timer.Enabled || icon == _noProgressIcon)
+                    _taskbarIcon.IconSource = icon;
+            }));
         }
 
         /// <summary>

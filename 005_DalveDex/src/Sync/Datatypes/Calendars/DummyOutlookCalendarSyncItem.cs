@@ -21,9 +21,9 @@ namespace DalveDex.Sync.Datatypes.Calendars
             _appointmentItem.ReminderSet = false;
             _appointmentItem.UserProperties.Add(OutlookCalendarSyncItem.HrefUserProperty, OlUserPropertyType.olText).Value = href;
             _appointmentItem.UserProperties.Add("Dummy", OlUserPropertyType.olYesNo).Value = true;
-            // The item is moved into the calendar without being saved first. The result of Move is
-            // thrown away, so the saved item is not the moved copy.
-            _appointmentItem.Move(calendar);
+            // The item is moved into the calendar without being saved first. Move returns the item
+            // in the calendar, which is the one kept and saved.
+            _appointmentItem = _appointmentItem.Move(calendar);
         }
 
         public void SaveChangesToOutlook()
