@@ -1,5 +1,5 @@
 // Stand-in for the Outlook interop types (Microsoft.Office.Interop.Outlook) that DalveDex calls
-// and does not declare itself in 005_DalveDex/src/Microsoft/Office/Interop/Outlook. Neither
+// and does not declare itself in DalveDex/src/Microsoft/Office/Interop/Outlook. Neither
 // Outlook nor its interop assembly can be had here, so only the members the code calls are
 // declared; OutlookStandIn.cs implements them in memory. Compiled into DalveDex as source, so
 // these and the project's own declarations are one set of types.

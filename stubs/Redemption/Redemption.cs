@@ -3,7 +3,7 @@
 // accounts are those of the Outlook stand-in (OutlookStandIn.ProfileCount, AddAccount), and the
 // "safe" contact and appointment wrappers, which read from the wrapped Outlook item; the
 // appointment's SaveAs(path, olICal) writes it as iCalendar. Compiled into DalveDex as source,
-// beside the project's own declarations in 005_DalveDex/src/Redemption.
+// beside the project's own declarations in DalveDex/src/Redemption.
 using System.Collections;
 using Microsoft.Office.Interop.Outlook;
 
