@@ -1,6 +1,6 @@
 #!/bin/sh
 # Stand-in for a Windows machine with DalveDex and Outlook installed: writes the registry values the
-# launcher (006_DalveDex) reads into Mono's file-backed registry. Mono keeps HKLM and HKCR under
+# launcher (DalveDex.Launcher) reads into Mono's file-backed registry. Mono keeps HKLM and HKCR under
 # $MONO_REGISTRY_PATH (read when a program first touches the registry), one folder per key in lower
 # case, its values in values.xml. Run the launcher with the same MONO_REGISTRY_PATH.
 # Usage: MONO_REGISTRY_PATH=DIR set-registry.sh INSTALL_DIR [OUTLOOK_VERSION [BITNESS]]

@@ -9,7 +9,7 @@ namespace DalveDex.Tests.Setup
     [Collection(SetupCollection.Name)]
     public class RegistryActualTests : SetupTestFolder
     {
-        // what 006_DalveDex's launcher reads as its install folder
+        // what DalveDex.Launcher's launcher reads as its install folder
         private static string LauncherInstallFolder => (string)Registry.GetValue("HKEY_LOCAL_MACHINE\\Software\\Brirenix\\DalveDex", "", null);
 
         [Fact]
