@@ -111,9 +111,7 @@ namespace ValtaNex
                 // reports in a separate 404 propstat is found, empty.
                 var propstats = xElement.Elements(Dav("propstat"));
                 var props = new XElement(Dav("prop"), propstats.Elements(Dav("prop")).Elements());
-                var resourceTypeElement = props.Element(Dav("resourcetype"));
-
-                var resourceType = resourceTypeElement;
+                var resourceType = props.Element(Dav("resourcetype"));
                 if (resourceTypeFilter(resourceType))
                 {
                     var displayName = props.Element(Dav("displayname")).Value;
