@@ -167,18 +167,18 @@ namespace ValtaNex {
                 throw new XDavException("Expected HTTP status code 2xx, got: " + response.StatusCode, response.StatusCode, content);
             }
             // Header names match in any letter case; without an ETag header the etag is empty.
-            var etagNodeName = response.Headers.FirstOrDefault(h => IsHeader(h, "ETag"))?.Value ?? string.Empty;
-            var locationNodeName = response.Headers.FirstOrDefault(h => IsHeader(h, "Location"));
+            var etag = response.Headers.FirstOrDefault(h => IsHeader(h, "ETag"))?.Value ?? string.Empty;
+            var locationHeader = response.Headers.FirstOrDefault(h => IsHeader(h, "Location"));
             // Without a Location header the entry keeps the request URL.
-            var location = locationNodeName == null ? url.ToString() : locationNodeName.Value;
+            var location = locationHeader == null ? url.ToString() : locationHeader.Value;
             if(Uri.IsWellFormedUriString(location, UriKind.Absolute)) {
                 // Absolute URLs are reduced to path and query, the form hrefs take in listings, so
                 // returned entries match later FetchEntries results.
                 location = new Uri(location).PathAndQuery;
             }
-            Logger.Debug("New etag: {0}", etagNodeName);
+            Logger.Debug("New etag: {0}", etag);
             Logger.Debug("New location: {0}", location);
-            return new DavEntry(location, etagNodeName);
+            return new DavEntry(location, etag);
         }
 
         private static bool IsHeader(Header header, string name) {
@@ -209,15 +209,15 @@ namespace ValtaNex {
                 throw new XDavException("Expected HTTP status code 2xx, got: " + response.StatusCode, response.StatusCode, content);
             }
             // Some servers send no ETag on create when they alter the body; the etag is then empty.
-            var etagNodeName = response.Headers.FirstOrDefault(h => IsHeader(h, "ETag"))?.Value ?? string.Empty;
-            var locationNodeName = response.Headers.FirstOrDefault(h => IsHeader(h, "Location"));
-            var location = locationNodeName == null ? url.ToString() : locationNodeName.Value;
+            var etag = response.Headers.FirstOrDefault(h => IsHeader(h, "ETag"))?.Value ?? string.Empty;
+            var locationHeader = response.Headers.FirstOrDefault(h => IsHeader(h, "Location"));
+            var location = locationHeader == null ? url.ToString() : locationHeader.Value;
             if(Uri.IsWellFormedUriString(location, UriKind.Absolute)) {
                 location = new Uri(location).PathAndQuery;
             }
-            Logger.Debug("New etag: {0}", etagNodeName);
+            Logger.Debug("New etag: {0}", etag);
             Logger.Debug("New location: {0}", location);
-            return new DavEntry(location, etagNodeName);
+            return new DavEntry(location, etag);
         }
 
         private readonly string _userName;
