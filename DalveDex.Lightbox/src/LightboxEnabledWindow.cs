@@ -62,7 +62,7 @@ namespace DalveDex.Lightbox {
         /// A null cancelButtontext selects the single-button dialog; callback may be null.
         /// </summary>
         public void ShowLightboxQuestion(string message, string title, LightBoxDialogStyle style, string defaultButtonText, string cancelButtontext, Action<bool> callback) {
-            _lightboxes.Push(new Lightbox(message, title, style, defaultButtonText, cancelButtontext, callback));;
+            _lightboxes.Push(new Lightbox(message, title, style, defaultButtonText, cancelButtontext, callback));
             ShowLightboxes();
         }
 
@@ -86,7 +86,7 @@ namespace DalveDex.Lightbox {
                 OnLightboxOpened(new LightboxEventArgs(lightbox.Style));
 
                 // A hidden window is shown just for the dialog and hidden again afterwards.
-                bool visibilityWasHidden = !IsVisible; ;
+                bool visibilityWasHidden = !IsVisible;
                 if (visibilityWasHidden) {
                     Show();
                 }
