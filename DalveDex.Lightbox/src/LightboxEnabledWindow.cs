@@ -59,10 +59,10 @@ namespace DalveDex.Lightbox {
             ShowLightboxQuestion(message, title, style, buttonText, null, null);
         }
         /// <summary>
-        /// A null cancelButtontext selects the single-button dialog; callback may be null.
+        /// A null cancelButtonText selects the single-button dialog; callback may be null.
         /// </summary>
-        public void ShowLightboxQuestion(string message, string title, LightBoxDialogStyle style, string defaultButtonText, string cancelButtontext, Action<bool> callback) {
-            _lightboxes.Push(new Lightbox(message, title, style, defaultButtonText, cancelButtontext, callback));
+        public void ShowLightboxQuestion(string message, string title, LightBoxDialogStyle style, string defaultButtonText, string cancelButtonText, Action<bool> callback) {
+            _lightboxes.Push(new Lightbox(message, title, style, defaultButtonText, cancelButtonText, callback));
             ShowLightboxes();
         }
 
