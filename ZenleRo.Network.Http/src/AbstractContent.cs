@@ -24,8 +24,7 @@ namespace ZenleRo.Network.Http
         {
             // A null encoding fails here, before the stream is read.
             Precondition.NotNull(encoding, "encoding");
-            var bytes = ToByteArray();
-            return encoding.GetString(bytes);
+            return encoding.GetString(ToByteArray());
         }
 
         public string ToUtf8String()
