@@ -70,8 +70,7 @@ namespace Setup
             // installer file for removal and logs the exit.
             if (MainWindow.setupView == SetupView.End)
             {
-                var createRedirectThread = new Thread(ShowUrlAndReport);
-                createRedirectThread.Start();
+                new Thread(MarkInstallFileForRemovalAndLogExit).Start();
             }
         }
 
@@ -264,7 +263,7 @@ namespace Setup
             }
         }
 
-        private static void ShowUrlAndReport()
+        private static void MarkInstallFileForRemovalAndLogExit()
         {
             // for ask permission to remove install file
             MainWindow.RemoveInstallfile = true;
