@@ -266,7 +266,7 @@ namespace Setup
         private static void MarkInstallFileForRemovalAndLogExit()
         {
             // for ask permission to remove install file
-            MainWindow.RemoveInstallfile = true;
+            MainWindow.RemoveInstallFile = true;
             LogManager.LogInfo("EXIT");
         }
 
@@ -433,7 +433,7 @@ namespace Setup
             }
         }
 
-        public static bool RemoveInstallfile
+        public static bool RemoveInstallFile
         {
             get { return MainWindow.removeInstallFile; }
             set { MainWindow.removeInstallFile = value; }
