@@ -30,24 +30,24 @@ namespace Setup.Lib
             try
             {
                 string appDataRoot;
-                string driveRoot;
-                string desktopRoot;
+                string profileFolder;
+                string profilesRoot;
                 DirectoryInfo usersDir;
 
                 appDataRoot = Environment.GetFolderPath(Environment.SpecialFolder.ApplicationData);
 
-                driveRoot = Path.GetDirectoryName(
+                profileFolder = Path.GetDirectoryName(
                    Environment.GetFolderPath(Environment.SpecialFolder.Desktop));
 
-                if (string.IsNullOrEmpty(driveRoot)) return;
-                string endPath = appDataRoot.Substring(driveRoot.Length + 1);
+                if (string.IsNullOrEmpty(profileFolder)) return;
+                string endPath = appDataRoot.Substring(profileFolder.Length + 1);
 
                 // The profile's parent is the folder holding all profiles, e.g. "C:\Users".
-                desktopRoot = Path.GetDirectoryName(driveRoot);
+                profilesRoot = Path.GetDirectoryName(profileFolder);
 
-                if (string.IsNullOrEmpty(desktopRoot)) return;
+                if (string.IsNullOrEmpty(profilesRoot)) return;
 
-                string[] userFolders = Directory.GetDirectories(desktopRoot);
+                string[] userFolders = Directory.GetDirectories(profilesRoot);
                 foreach (var userFolder in userFolders)
                 {
                     foreach (string productName in AppConstant.ProductNames)
