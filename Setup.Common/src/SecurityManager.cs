@@ -9,7 +9,7 @@ namespace Setup.Common
         /// Readies a folder for deletion: clears read-only and other attributes of everything in
         /// it, which Windows would otherwise refuse to delete.
         /// </summary>
-        public static void PrepairFolder(string path)
+        public static void PrepareFolder(string path)
         {
             try
             {

@@ -1475,7 +1475,7 @@ namespace Setup
             Utility.DeleteFiles(path);
             try
             {
-                SecurityManager.PrepairFolder(path);
+                SecurityManager.PrepareFolder(path);
                 Utility.DeleteDirectory(path, true);
                 LogManager.CleanPath(Path.GetDirectoryName(path));
             }

@@ -58,9 +58,9 @@ namespace Setup.Lib
                         string userAppDataPath = Path.Combine(userPath, productName);
                         if (Directory.Exists(userAppDataPath))
                         {
-                            SecurityManager.PrepairFolder(userAppDataPath);
+                            SecurityManager.PrepareFolder(userAppDataPath);
 
-                            // Checked again after PrepairFolder. When the folder is gone, only the
+                            // Checked again after PrepareFolder. When the folder is gone, only the
                             // parent cleanup below runs.
                             if (Directory.Exists(userAppDataPath))
                             {
@@ -111,7 +111,7 @@ namespace Setup.Lib
                     LogManager.LogInfo("Directory does not exist: " + pathFolderSyncData);
                     return;
                 }
-                SecurityManager.PrepairFolder(pathFolderSyncData);
+                SecurityManager.PrepareFolder(pathFolderSyncData);
                 LogManager.DeleteDirectoryRecursive(pathFolderSyncData);
 
             }
