@@ -32,8 +32,8 @@ namespace Setup.Common.DiskSpace
                 foreach (ManagementObject objDrive in objDrives)
                 {
                     // Find mapping to partitions
-                    using ManagementObjectSearcher objPatitionSearcher = new ManagementObjectSearcher("ASSOCIATORS OF {Win32_DiskDrive.DeviceID='" + objDrive["DeviceID"] + "'} WHERE AssocClass = Win32_DiskDriveToDiskPartition");
-                    using ManagementObjectCollection objPartitions = objPatitionSearcher.Get();
+                    using ManagementObjectSearcher objPartitionSearcher = new ManagementObjectSearcher("ASSOCIATORS OF {Win32_DiskDrive.DeviceID='" + objDrive["DeviceID"] + "'} WHERE AssocClass = Win32_DiskDriveToDiskPartition");
+                    using ManagementObjectCollection objPartitions = objPartitionSearcher.Get();
                     // One USB disk can hold several partitions, and each one may add a drive
                     // letter.
                     foreach (ManagementObject objPartition in objPartitions)
@@ -287,26 +287,26 @@ namespace Setup.Common.DiskSpace
                 }
                 // This is long division before the value becomes Decimal, so the KB value is
                 // truncated to a whole number. For example, 1500 bytes gives 1 KB.
-                Decimal tmp = sizeInBytes / 1024;
+                Decimal size = sizeInBytes / 1024;
                 // The limit is 1000, not 1024, so values from 1000 to 1023 KB move on to MB, such
                 // as "0.98 MB".
-                if (tmp < 1000)
+                if (size < 1000)
                 {
-                    return tmp.ToString() + " KB";
+                    return size.ToString() + " KB";
                 }
 
-                tmp = tmp / 1024;
-                if (tmp < 1000)
+                size = size / 1024;
+                if (size < 1000)
                 {
                     // "F" uses two decimals and the current culture's separator. For example,
                     // 5,000,000 bytes is 4882 KB, shown as "4.77 MB".
-                    return String.Format("{0:F} MB", tmp);
+                    return String.Format("{0:F} MB", size);
                 }
 
-                tmp = tmp / 1024;
+                size = size / 1024;
                 // GB is the largest unit, so very large drives show four or more digits, such as
                 // "2048.00 GB".
-                return String.Format("{0:F} GB", tmp);
+                return String.Format("{0:F} GB", size);
             }
             catch (Exception ex)
             {
