@@ -40,11 +40,11 @@ namespace Setup.Extension.PimPlugin
 
             // The resource name is the namespace of the template's folder plus the file name and
             // must match it exactly, or the stream below is null.
-            string resultPattern = string.Format("Setup.Extension.PimPlugin." + AppConstant.FILENAME_XML_PLUGINCONFIG);
-            if (string.IsNullOrEmpty(resultPattern)) return result;
+            string resourceName = string.Format("Setup.Extension.PimPlugin." + AppConstant.FILENAME_XML_PLUGINCONFIG);
+            if (string.IsNullOrEmpty(resourceName)) return result;
 
-            Assembly a = Assembly.GetExecutingAssembly();
-            using (Stream stream = a.GetManifestResourceStream(resultPattern))
+            Assembly assembly = Assembly.GetExecutingAssembly();
+            using (Stream stream = assembly.GetManifestResourceStream(resourceName))
             {
                 if (stream != null)
                 {
@@ -54,7 +54,7 @@ namespace Setup.Extension.PimPlugin
                     {
                         result = Regex.Replace(result, "{ProductName}", AppConstant.ProductNames[0]);
                         // This takes the version of this assembly, not of the installed product.
-                        result = Regex.Replace(result, "{ProductVersion}", a.GetName().Version.ToString());
+                        result = Regex.Replace(result, "{ProductVersion}", assembly.GetName().Version.ToString());
                         result = Regex.Replace(result, "{BrirenixFolder}", AppConstant.BRIRENIX_FOLDER);
                     }
                     reader.Close();
