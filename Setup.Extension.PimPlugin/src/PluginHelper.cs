@@ -129,7 +129,7 @@ namespace Setup.Extension.PimPlugin
                         if (keyOutlook2007 != null && OutlookFileExists(keyOutlook2007))
                         {
                             CurrentVersionOutlook = OutlookVersion.Outlook2007;
-                            LogManager.LogInfo("Outlook Version Key: " + keyOutlook2007 ?? keyOutlook2007.ToString());
+                            LogManager.LogInfo("Outlook Version Key: " + keyOutlook2007);
                         }
                     }
                 }
