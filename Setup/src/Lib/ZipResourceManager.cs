@@ -2,8 +2,8 @@ using System;
 using System.Collections.Generic;
 using System.IO;
 using System.Reflection;
+using Ionic.Zip;
 using Setup.Common;
-using Setup.ZipLib;
 
 namespace Setup.Lib
 {
@@ -28,10 +28,12 @@ namespace Setup.Lib
                 {
                     throw new Exception("Resource not found: " + resourceName);
                 }
-                using (ZipFile zipFile = ZipFile.ReadZipStream(resStream, "<ZIP_PASSWORD>"))
+                using (ZipFile zipFile = ZipFile.Read(resStream))
                 {
-                    // Extracts all entries of the archive below destinationPath.
-                    zipFile.ExtractAll(destinationPath);
+                    zipFile.Password = "<ZIP_PASSWORD>";
+                    // Extracts all entries of the archive below destinationPath, overwriting files
+                    // that are already there.
+                    zipFile.ExtractAll(destinationPath, ExtractExistingFileAction.OverwriteSilently);
                     LogManager.LogInfo("Resource installed: " + resourceName + " Destination: " + destinationPath);
                 }
             }
