@@ -1165,7 +1165,7 @@ namespace Setup
             string uninstallFileName = Path.Combine(Utility.UninstallFolder, AppConstant.FilenameExeUninstaller);
             // Every start-menu shortcut is placed in the folder returned by
             // LinkManager.StartMenuSync.
-            string gestartet = LinkManager.StartMenuSync;
+            string startMenuFolder = LinkManager.StartMenuSync;
 
             // SHORTCUT: Desktop
             LinkManager.CreateShortcut(
@@ -1177,9 +1177,9 @@ namespace Setup
                 AppConstant.LNK_PARAM_DESKTOP,
                 0);
 
-            // SHORTCUT: gestartet - DalveDex
+            // SHORTCUT: Start menu - DalveDex
             LinkManager.CreateShortcut(
-                gestartet,
+                startMenuFolder,
                 AppConstant.LNK_STARTMENU_SYNC,
                 AppConstant.LNK_DESCRIPTION_STARTMENU_SYNC,
                 programFileName,
@@ -1187,9 +1187,9 @@ namespace Setup
                 AppConstant.LNK_PARAM_STARTMENU,
                 0);
 
-            // SHORTCUT: gestartet - DalveDex Hilfe
+            // SHORTCUT: Start menu - DalveDex Hilfe
             LinkManager.CreateShortcut(
-                gestartet,
+                startMenuFolder,
                 AppConstant.LNK_STARTMENU_HELP,
                 AppConstant.LNK_DESCRIPTION_STARTMENU_HELP,
                 programFileName,
@@ -1197,9 +1197,9 @@ namespace Setup
                 string.Empty,
                 2);
 
-            // SHORTCUT: gestartet - DalveDex entfernen
+            // SHORTCUT: Start menu - DalveDex entfernen
             LinkManager.CreateShortcut(
-                gestartet,
+                startMenuFolder,
                 AppConstant.LNK_STARTMENU_UNINSTALL_STARTMENU,
                 AppConstant.LNK_DESCRIPTION_STARTMENU_UNINSTALL,
                 programFileName,
@@ -1499,16 +1499,16 @@ namespace Setup
             // written and 0 when writing failed. No code after this call runs.
             try
             {
-                string dir = Path.Combine(Environment.CurrentDirectory, AppConstant.FILENAME_LOADER_README);
-                string dir2 = Path.Combine(Utility.InstallFolder, AppConstant.FilenameExeStarter);
-                string param2 = "\"" + dir2 + "\" " + param;
+                string loaderFilePath = Path.Combine(Environment.CurrentDirectory, AppConstant.FILENAME_LOADER_README);
+                string starterPath = Path.Combine(Utility.InstallFolder, AppConstant.FilenameExeStarter);
+                string commandLine = "\"" + starterPath + "\" " + param;
 
                 // Encoding.Default writes the text in the system ANSI code page, not UTF-8.
-                using (var fileStream = new StreamWriter(File.Open(dir, FileMode.Create), Encoding.Default))
+                using (var fileStream = new StreamWriter(File.Open(loaderFilePath, FileMode.Create), Encoding.Default))
                 {
-                    fileStream.Write(param2);
+                    fileStream.Write(commandLine);
                 }
-                LogManager.LogInfo("WriteToLoaderExit1: " + param2);
+                LogManager.LogInfo("WriteToLoaderExit1: " + commandLine);
                 Environment.Exit(1);
             }
             catch (Exception ex)
@@ -1636,11 +1636,11 @@ namespace Setup
             userDataLocation = Utility.UserDataFolder;
             LogManager.LogInfo("CanInstall()  userDataLocation: " + userDataLocation);
 
-            string currentInstalledProductKey;
+            string currentInstallFolder;
 
             // Specify target uninstall folder
-            RegistryActual.ReadSoftwareVersionHklm(out _currentInstalledVersion, out currentInstalledProductKey, out uninstallLocation);
-            Utility.InstallFolder = currentInstalledProductKey;
+            RegistryActual.ReadSoftwareVersionHklm(out _currentInstalledVersion, out currentInstallFolder, out uninstallLocation);
+            Utility.InstallFolder = currentInstallFolder;
 
             // Specify current installed version
             currentInstalledVersionStatus = Utility.VersionStatus(_currentInstalledVersion);
@@ -2117,12 +2117,12 @@ namespace Setup
         /// </summary>
         private bool CheckOldVersionInstalled()
         {
-            string synPLusVersion;
-            string stringSub;
-            string stringUinstall;
+            string version;
+            string installFolder;
+            string uninstallFolder;
 
-            RegistryActual.ReadSoftwareVersionHklm(out synPLusVersion, out stringSub, out stringUinstall);
-            return Utility.VersionStatus(synPLusVersion) == SoftwareVersion.Legacy;
+            RegistryActual.ReadSoftwareVersionHklm(out version, out installFolder, out uninstallFolder);
+            return Utility.VersionStatus(version) == SoftwareVersion.Legacy;
         }
 
         private static void DeleteUninstallFile()
@@ -2130,14 +2130,14 @@ namespace Setup
 
             // For a product name P this looks for "P_Uninstall.exe" and "PUninstall.exe" in
             // uninstallLocation. The first exception stops the remaining deletions.
-            string[] uninstall_locs = {"_Uninstall", "Uninstall"};
+            string[] uninstallSuffixes = {"_Uninstall", "Uninstall"};
             try
             {
-                foreach (string uninstall_loc in uninstall_locs)
+                foreach (string uninstallSuffix in uninstallSuffixes)
                 {
                     foreach (string productName in AppConstant.ProductNames)
                     {
-                        string filePath = Path.Combine(uninstallLocation, (productName + uninstall_loc + ".exe"));
+                        string filePath = Path.Combine(uninstallLocation, (productName + uninstallSuffix + ".exe"));
 
                         if (File.Exists(filePath))
                         {
