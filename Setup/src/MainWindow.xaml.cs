@@ -1521,7 +1521,7 @@ namespace Setup
         /// <summary>
         /// Returns true only when the argument has a root and that root exists. Null returns false.
         /// </summary>
-        private static bool GetInstallLocationFromArgument(string path)
+        private static bool IsValidDir(string path)
         {
             try
             {
@@ -1600,7 +1600,7 @@ namespace Setup
                     {
                         // The third argument replaces the install folder only when its root
                         // exists. A missing folder is created at once.
-                        Utility.InstallFolder = GetInstallLocationFromArgument(args[2]) ? args[2] : Utility.InstallFolder;
+                        Utility.InstallFolder = IsValidDir(args[2]) ? args[2] : Utility.InstallFolder;
                         if (!Directory.Exists(Utility.InstallFolder))
                         {
                             Directory.CreateDirectory(Utility.InstallFolder);
@@ -1898,7 +1898,7 @@ namespace Setup
         /// Runs before each dialog sets its own buttons, so no button from an earlier dialog stays
         /// visible.
         /// </summary>
-        private void CollapsButtons()
+        private void CollapseButtons()
         {
             _parentVM.ViewModelLightBoxDataObject.ButtonCancelVisibility = Visibility.Collapsed;
             _parentVM.ViewModelLightBoxDataObject.ButtonCancelVisibility = Visibility.Collapsed;
@@ -1911,7 +1911,7 @@ namespace Setup
         {
             if (_parentVM.ViewModelLightBoxDataObject != null)
             {
-                CollapsButtons();
+                CollapseButtons();
                 _parentVM.ViewModelLightBoxDataObject.ImageSpace = 0;
                 _parentVM.ViewModelLightBoxDataObject.ImageVisibility = Visibility.Collapsed;
                 _parentVM.ViewModelLightBoxDataObject.ButtonCancelWidth = 160;
@@ -1949,7 +1949,7 @@ namespace Setup
         {
             if (_parentVM.ViewModelLightBoxDataObject != null)
             {
-                CollapsButtons();
+                CollapseButtons();
                 _parentVM.ViewModelLightBoxDataObject.ImageSpace = 60;
                 _parentVM.ViewModelLightBoxDataObject.ImageVisibility = Visibility.Visible;
                 _parentVM.ViewModelLightBoxDataObject.ButtonCancelText = TryFindResource("String_Button_WrongPath_Cancel", string.Empty);
@@ -1988,7 +1988,7 @@ namespace Setup
         {
             if (_parentVM.ViewModelLightBoxDataObject != null)
             {
-                CollapsButtons();
+                CollapseButtons();
                 _parentVM.ViewModelLightBoxDataObject.ImageSpace = 60;
                 _parentVM.ViewModelLightBoxDataObject.ImageVisibility = Visibility.Visible;
                 _parentVM.ViewModelLightBoxDataObject.ButtonConfirmText = TryFindResource("String_Button_OK", string.Empty);
@@ -2011,7 +2011,7 @@ namespace Setup
         {
             if (_parentVM.ViewModelLightBoxDataObject != null)
             {
-                CollapsButtons();
+                CollapseButtons();
                 _parentVM.ViewModelLightBoxDataObject.ImageSpace = 60;
                 _parentVM.ViewModelLightBoxDataObject.ImageVisibility = Visibility.Visible;
                 _parentVM.ViewModelLightBoxDataObject.ButtonConfirmText = TryFindResource("String_Button_OK", string.Empty);
@@ -2033,7 +2033,7 @@ namespace Setup
         {
             if (_parentVM.ViewModelLightBoxDataObject != null)
             {
-                CollapsButtons();
+                CollapseButtons();
                 _parentVM.ViewModelLightBoxDataObject.ImageSpace = 0;
                 _parentVM.ViewModelLightBoxDataObject.ImageVisibility = Visibility.Collapsed;
                 _parentVM.ViewModelLightBoxDataObject.ButtonConfirmText = TryFindResource("String_Button_OK", string.Empty);
@@ -2055,7 +2055,7 @@ namespace Setup
         {
             if (_parentVM.ViewModelLightBoxDataObject != null)
             {
-                CollapsButtons();
+                CollapseButtons();
                 _parentVM.ViewModelLightBoxDataObject.ImageSpace = 60;
                 _parentVM.ViewModelLightBoxDataObject.ImageVisibility = Visibility.Visible;
                 _parentVM.ViewModelLightBoxDataObject.ButtonCancelWidth = 210;
