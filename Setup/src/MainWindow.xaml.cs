@@ -1587,8 +1587,7 @@ namespace Setup
             // args[0] is the program path, so the switch is args[1], compared case-insensitively.
             // /F, /T, /U and /I all select a plain install, and any other switch keeps the
             // defaults.
-            string argument = args[1].ToUpperInvariant();
-            switch (argument)
+            switch (args[1].ToUpperInvariant())
             {
                 case "/F":
                 case "/T":

@@ -69,9 +69,7 @@ namespace Setup.Lib
             List<string> genericList = new List<string>();
             try
             {
-                string[] names = Assembly.GetExecutingAssembly().GetManifestResourceNames();
-
-                foreach (string name in names)
+                foreach (string name in Assembly.GetExecutingAssembly().GetManifestResourceNames())
                 {
                     genericList.Add(name);
                 }

@@ -49,8 +49,7 @@ namespace Setup.ViewModel
 		public void OpenLink()
 		{
 			// Runs ShowUrl on a new foreground thread so the command does not wait for it.
-			ThreadStart ts = () => Utility.ShowUrl(AppConstant.PLUGIN_LIST);
-			var thread = new Thread(ts);
+			var thread = new Thread(() => Utility.ShowUrl(AppConstant.PLUGIN_LIST));
 			thread.Start();
 		}
 	}
