@@ -8,8 +8,7 @@ namespace Setup.Properties
     internal static class Resources
     {
         /// <summary>
-        /// Microsoft's .NET Framework 4.8 offline installer; here the stand-in from
-        /// stubs/NetFramework48.
+        /// Microsoft's .NET Framework 4.8 offline installer.
         /// </summary>
         internal static byte[] GetFrameworkExe()
         {
