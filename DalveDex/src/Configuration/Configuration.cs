@@ -17,14 +17,14 @@ namespace DalveDex.Configuration
         private readonly int _syncInterval;
         private readonly Optional<DateTime> _lastCalendarSync;
         private readonly Optional<DateTime> _lastContactSync;
-        private readonly Optional<bool> _calendarPrivilegLastSyncReset;
+        private readonly Optional<bool> _calendarSyncBlackoutWorkaroundApplied;
 
         /// <summary>
         /// Note the argument order: contacts comes before calendar. NotNull is applied to clientId
-        /// and both last-sync values, but not to calendarPrivilegLastSyncReset.
+        /// and both last-sync values, but not to calendarSyncBlackoutWorkaroundApplied.
         /// </summary>
         public Configuration(bool synchronizeContacts, bool synchronizeCalendar, bool firstStart, string clientId, int syncInterval,
-                             Optional<DateTime> lastCalendarSync, Optional<DateTime> lastContactSync, Optional<bool> calendarPrivilegLastSyncReset)
+                             Optional<DateTime> lastCalendarSync, Optional<DateTime> lastContactSync, Optional<bool> calendarSyncBlackoutWorkaroundApplied)
         {
             _synchronizeContacts = synchronizeContacts;
             _synchronizeCalendar = synchronizeCalendar;
@@ -33,7 +33,7 @@ namespace DalveDex.Configuration
             _lastCalendarSync = _lastCalendarSync = lastCalendarSync.NotNull("lastCalendarSync");
             _lastContactSync = _lastContactSync = lastContactSync.NotNull("lastContactSync");
             _clientId = clientId.NotNull("clientId");
-            _calendarPrivilegLastSyncReset = calendarPrivilegLastSyncReset;
+            _calendarSyncBlackoutWorkaroundApplied = calendarSyncBlackoutWorkaroundApplied;
         }
 
         /// <summary>
@@ -80,12 +80,12 @@ namespace DalveDex.Configuration
         }
 
         /// <summary>
-        /// Reads the field stored as calendarPrivilegLastSyncReset. It is None when the value has
+        /// Reads the field calendarSyncBlackoutWorkaroundApplied. It is None when the value has
         /// never been written.
         /// </summary>
         public Optional<bool> CalendarSyncBlackoutWorkaroundApplied
         {
-            get { return _calendarPrivilegLastSyncReset; }
+            get { return _calendarSyncBlackoutWorkaroundApplied; }
         }
 
         /// <summary>
