@@ -30,8 +30,8 @@ namespace DalveDex.Configuration
             _synchronizeCalendar = synchronizeCalendar;
             _firstStart = firstStart;
             _syncInterval = syncInterval;
-            _lastCalendarSync = _lastCalendarSync = lastCalendarSync.NotNull("lastCalendarSync");
-            _lastContactSync = _lastContactSync = lastContactSync.NotNull("lastContactSync");
+            _lastCalendarSync = lastCalendarSync.NotNull("lastCalendarSync");
+            _lastContactSync = lastContactSync.NotNull("lastContactSync");
             _clientId = clientId.NotNull("clientId");
             _calendarSyncBlackoutWorkaroundApplied = calendarSyncBlackoutWorkaroundApplied;
         }
