@@ -41,12 +41,10 @@ namespace DalveDex.Configuration
 
         public bool IsEmailAccountInstalled()
         {
-            var credentials = _loginManager.GetCurrentUser();
-            var emailAddress = credentials.Username;
-            var emailAccounts = _outlookConnector.ListEmailAccounts();
+            var emailAddress = _loginManager.GetCurrentUser().Username;
             // Usernames are compared after ToLower on both sides, so an account matches the
             // logged-in user regardless of letter case.
-            return emailAccounts.Exists(e => e.Username.ToLower() == emailAddress.ToLower());
+            return _outlookConnector.ListEmailAccounts().Exists(e => e.Username.ToLower() == emailAddress.ToLower());
         }
 
         public void CreateEmailAccount()
@@ -59,10 +57,9 @@ namespace DalveDex.Configuration
                 Logger.Warn("No user is logged in");
                 throw new InvalidOperationException("No user is logged in");
             }
-            var credentials = _loginManager.GetCurrentUser();
             // Only the username is passed on; everything else about the account is left to the
             // email account manager.
-            _emailAccountManager.CreateAccount(credentials.Username);
+            _emailAccountManager.CreateAccount(_loginManager.GetCurrentUser().Username);
         }
 
         /// <summary>
@@ -119,8 +116,7 @@ namespace DalveDex.Configuration
             // Only the enable and disable methods raise it.
             set
             {
-                var configuration = GetConfiguration().WithLastCalendarSync(value);
-                StoreConfiguration(configuration);
+                StoreConfiguration(GetConfiguration().WithLastCalendarSync(value));
             }
         }
 
@@ -132,8 +128,7 @@ namespace DalveDex.Configuration
             }
             set
             {
-                var configuration = GetConfiguration().WithLastContactSync(value);
-                StoreConfiguration(configuration);
+                StoreConfiguration(GetConfiguration().WithLastContactSync(value));
             }
         }
 
@@ -146,8 +141,7 @@ namespace DalveDex.Configuration
             // Writes through to the file in the same way as the last-sync setters.
             set
             {
-                var configuration = GetConfiguration().WithCalendarSyncBlackoutWorkaroundApplied(value);
-                StoreConfiguration(configuration);
+                StoreConfiguration(GetConfiguration().WithCalendarSyncBlackoutWorkaroundApplied(value));
             }
         }
 
@@ -158,8 +152,7 @@ namespace DalveDex.Configuration
             // fires no event.
             if(!configuration.SynchronizeCalendar)
             {
-                var updatedConfiguration = configuration.WithSynchronizeCalendar(true);
-                StoreConfiguration(updatedConfiguration);
+                StoreConfiguration(configuration.WithSynchronizeCalendar(true));
                 OnConfigurationChanged();
             }
         }
@@ -172,8 +165,7 @@ namespace DalveDex.Configuration
             var configuration = GetConfiguration();
             if(configuration.SynchronizeCalendar)
             {
-                var updatedConfiguration = configuration.WithSynchronizeCalendar(false);
-                StoreConfiguration(updatedConfiguration);
+                StoreConfiguration(configuration.WithSynchronizeCalendar(false));
                 OnConfigurationChanged();
             }
         }
@@ -183,8 +175,7 @@ namespace DalveDex.Configuration
             var configuration = GetConfiguration();
             if(!configuration.SynchronizeContacts)
             {
-                var updatedConfiguration = configuration.WithSynchronizeContacts(true);
-                StoreConfiguration(updatedConfiguration);
+                StoreConfiguration(configuration.WithSynchronizeContacts(true));
                 OnConfigurationChanged();
             }
         }
@@ -194,8 +185,7 @@ namespace DalveDex.Configuration
             var configuration = GetConfiguration();
             if(configuration.SynchronizeContacts)
             {
-                var updatedConfiguration = configuration.WithSynchronizeContacts(false);
-                StoreConfiguration(updatedConfiguration);
+                StoreConfiguration(configuration.WithSynchronizeContacts(false));
                 OnConfigurationChanged();
             }
         }
@@ -209,8 +199,7 @@ namespace DalveDex.Configuration
             if(configuration.FirstStart)
             {
                 Logger.Debug("Clearing first start flag");
-                var updatedConfiguration = configuration.WithFirstStart(false);
-                StoreConfiguration(updatedConfiguration);
+                StoreConfiguration(configuration.WithFirstStart(false));
             }
         }
 
@@ -270,8 +259,7 @@ namespace DalveDex.Configuration
         /// </summary>
         private Configuration DefaultConfiguration()
         {
-            var clientId = _clientIdFactory.Create();
-            return new Configuration(false, false, true, clientId, DefaultSyncInterval, Optional.None<DateTime>(), Optional.None<DateTime>(), Optional.None<bool>());
+            return new Configuration(false, false, true, _clientIdFactory.Create(), DefaultSyncInterval, Optional.None<DateTime>(), Optional.None<DateTime>(), Optional.None<bool>());
         }
     }
 }

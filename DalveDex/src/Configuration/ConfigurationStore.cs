@@ -100,8 +100,7 @@ namespace DalveDex.Configuration
                 var calendarSyncBlackoutWorkaroundApplied = LoadBool(configurationXml.Element(CalendarSyncBlackoutWorkaroundApplied));
                 // The arguments go contacts first, then calendar, matching the constructor rather
                 // than the reading order above.
-                var configuration = new Configuration(synchronizeContacts, synchronizeCalendar, firstStart, clientId, syncInterval, lastCalendarSync, lastContactSync, calendarSyncBlackoutWorkaroundApplied);
-                return Optional.Some(configuration);
+                return Optional.Some(new Configuration(synchronizeContacts, synchronizeCalendar, firstStart, clientId, syncInterval, lastCalendarSync, lastContactSync, calendarSyncBlackoutWorkaroundApplied));
             }
             Logger.Debug("Configuration file {0} doesn't exist", configurationFile);
             return Optional.None<Configuration>();
@@ -115,8 +114,7 @@ namespace DalveDex.Configuration
             }
             // RoundtripKind keeps the kind written by "o": a Z value comes back as UTC, and an
             // offset value comes back as local time.
-            var dateTime = DateTime.Parse(xmlElement.Value, null, DateTimeStyles.RoundtripKind);
-            return Optional.Some(dateTime);
+            return Optional.Some(DateTime.Parse(xmlElement.Value, null, DateTimeStyles.RoundtripKind));
         }
 
         private Optional<bool> LoadBool(XElement xmlElement)
@@ -127,8 +125,7 @@ namespace DalveDex.Configuration
             }
             // bool.Parse ignores case and surrounding whitespace, but any other text throws
             // FormatException.
-            var boolResult = bool.Parse(xmlElement.Value);
-            return Optional.Some(boolResult);
+            return Optional.Some(bool.Parse(xmlElement.Value));
         }
     }
 }

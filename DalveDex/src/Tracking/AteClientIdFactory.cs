@@ -9,9 +9,7 @@ namespace DalveDex.Tracking
 
         public string Create()
         {
-            int randomNumber = _random.Next();
-
-            var value = "SC" + randomNumber.ToString(CultureInfo.InvariantCulture);
+            var value = "SC" + _random.Next().ToString(CultureInfo.InvariantCulture);
 
             if (value.Length > 9) {
                 return value.Substring(0, 9);

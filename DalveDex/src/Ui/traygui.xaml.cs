@@ -389,8 +389,7 @@ namespace DalveDex.Ui
         {
             // Each finished sync starts its own thread that resets the icon after 3000 ms, that is
             // 3 seconds.
-            Thread t = new Thread(_resetTraySuccessWorkerThread);
-            t.Start();
+            new Thread(_resetTraySuccessWorkerThread).Start();
         }
 
         private void _resetTraySuccessWorkerThread()
@@ -406,11 +405,9 @@ namespace DalveDex.Ui
         {
             // The icon follows the login state at the time of the reset, not at the time the sync
             // finished.
-            var icon = _loginManager.IsLoggedIn()
+            _trayIcon.IconSource = _loginManager.IsLoggedIn()
                 ? new System.Windows.Media.Imaging.BitmapImage(new Uri("pack://application:,,,/Images/Tray/normal.ico"))
                 : new System.Windows.Media.Imaging.BitmapImage(new Uri("pack://application:,,,/Images/Tray/loggedoff.ico"));
-
-            _trayIcon.IconSource = icon;
         }
 
         private void OnUnhandledException(object sender, UnhandledExceptionEventArgs e)

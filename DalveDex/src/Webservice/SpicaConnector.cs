@@ -34,8 +34,7 @@ namespace DalveDex.Webservice
             }
             Logger.Debug("Trying to log in {0}", username);
 
-            var request = new Request(url, "PROPFIND", headers, Content.None());
-            var response = _httpClient.Execute(request);
+            var response = _httpClient.Execute(new Request(url, "PROPFIND", headers, Content.None()));
             Logger.Debug("Got {0} {1}", response.StatusCode, response.ReasonPhrase);
             return response.StatusCode / 100 == 2;
         }

@@ -50,8 +50,7 @@ namespace DalveDex.Ui.Tray
         /// </summary>
         private void OnTimerCallback(object sender, System.Timers.ElapsedEventArgs elapsedEventArgs)
         {
-            var nextIconSource = _progressIcons[_nextIcon];
-            SetTrayIcon(nextIconSource);
+            SetTrayIcon(_progressIcons[_nextIcon]);
             _nextIcon = (_nextIcon + 1) % _progressIcons.Count;
         }
 
