@@ -508,11 +508,11 @@ namespace DalveDex.Ui
             ICalDavClient calDavClient = new RetryingCalDavClient(
                 new CalDavClient(calendarServiceUrl,
                     _loginManager.GetCurrentUser().Username, _loginManager.GetCurrentUser().Password,
-                    _httpClient, userAgent), 4);
+                    _httpClient, userAgent), Constants.NumberOfRetries);
             ICardDavClient cardDavClient = new RetryingCardDavClient(
                 new CardDavClient(addressBookUrl,
                     _loginManager.GetCurrentUser().Username, _loginManager.GetCurrentUser().Password,
-                    _httpClient, userAgent), 4);
+                    _httpClient, userAgent), Constants.NumberOfRetries);
 
             _syncEngine = new SyncEngine(_configurationManager,
                 _outlookConnector, cardDavClient, calDavClient,
