@@ -1,7 +1,7 @@
 namespace DalveDex.Update
 {
     /// <summary>
-    /// DownloadNewVersion returns a string for the downloaded version.
+    /// DownloadNewVersion returns the path of the downloaded setup file.
     /// </summary>
     public interface IUpdater
     {
