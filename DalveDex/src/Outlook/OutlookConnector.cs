@@ -460,7 +460,7 @@ namespace DalveDex.Outlook
 
         /// <summary>
         /// Returns true, with newName set to the local folder name, when the local name differs
-        /// from serverCalendarName and UpdateCalendarnameChanged returns false. If it returns true,
+        /// from serverCalendarName and UpdateCalendarNameChanged returns false. If it returns true,
         /// the local folder is renamed to the server name and false is returned. The result is also
         /// false with a null newName when the names already match or no folder holds
         /// serverCalendarId.
@@ -487,7 +487,7 @@ namespace DalveDex.Outlook
                         // If the calendar name isn't equal to the server name, change it!
                         if (folder.Name != serverCalendarName)
                         {
-                            if (UserDefinedPropertiesExtension.UpdateCalendarnameChanged(folder.UserDefinedProperties, serverCalendarName) == true)
+                            if (UserDefinedPropertiesExtension.UpdateCalendarNameChanged(folder.UserDefinedProperties, serverCalendarName) == true)
                             {
                                 folder.Name = serverCalendarName;
                                 newName = null;

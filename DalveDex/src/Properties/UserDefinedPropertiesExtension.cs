@@ -21,7 +21,7 @@ namespace DalveDex.Properties
         /// name still is serverName, so the user renamed the folder locally. Otherwise the server
         /// renamed the calendar: serverName replaces the stored name and true is returned.
         /// </summary>
-        public static bool UpdateCalendarnameChanged(UserDefinedProperties properties, string serverName)
+        public static bool UpdateCalendarNameChanged(UserDefinedProperties properties, string serverName)
         {
             if (properties.Find(CalendarNamePrefix + serverName) != null)
                 return false;
