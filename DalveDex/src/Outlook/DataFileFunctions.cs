@@ -18,7 +18,7 @@ namespace DalveDex.Outlook
             _outlookApplication = application;
         }
 
-        internal Store GetDetaultStore()
+        internal Store GetDefaultStore()
         {
             return _outlookApplication.GetNamespace("MAPI").DefaultStore;
         }
@@ -52,14 +52,14 @@ namespace DalveDex.Outlook
         /// Matches on the file name without its extension, and only among stores that are not
         /// offline files.
         /// </summary>
-        internal bool TryFindAlternativeStore(string preferedDateFileName, out Store store)
+        internal bool TryFindAlternativeStore(string preferredDataFileName, out Store store)
         {
             var stores = _outlookApplication.Session.Stores;
             foreach (Store currentStore in stores)
             {
                 if (!currentStore.IsOfflineDataFile())
                 {
-                    if (Path.GetFileNameWithoutExtension(currentStore.FilePath) == preferedDateFileName)
+                    if (Path.GetFileNameWithoutExtension(currentStore.FilePath) == preferredDataFileName)
                     {
                         store = currentStore;
                         return true;

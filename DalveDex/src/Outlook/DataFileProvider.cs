@@ -20,12 +20,12 @@ namespace DalveDex.Outlook
                 string fullPath = Path.Combine(storagePath, $"{storeName}.{FileExtensionPST}");
                 // Reuses a store that is already mounted at this path, so repeated calls do not
                 // add it again.
-                var preferedStore = dataFileFunctions.FindStoreWithPath(fullPath);
-                if (preferedStore == null)
-                    preferedStore = dataFileFunctions.AddStore(fullPath, storeName);
-                return preferedStore;
+                var preferredStore = dataFileFunctions.FindStoreWithPath(fullPath);
+                if (preferredStore == null)
+                    preferredStore = dataFileFunctions.AddStore(fullPath, storeName);
+                return preferredStore;
             }
-            return dataFileFunctions.GetDetaultStore();
+            return dataFileFunctions.GetDefaultStore();
         }
     }
 }
