@@ -129,7 +129,7 @@ namespace DalveDex.Sync.Datatypes.Contacts
             foreach (var detail in contactCard.DeliveryAddresses)
                 Addresses.Add(new Address
                 {
-                    Type = VAdressAddressTypesToAdrType(detail.AddressType),
+                    Type = VAddressTypesToAddressType(detail.AddressType),
                     Street = detail.Street,
                     City = detail.City,
                     Postcode = detail.PostalCode,
@@ -240,7 +240,7 @@ namespace DalveDex.Sync.Datatypes.Contacts
             foreach (var address in Addresses)
                 _contactCard.DeliveryAddresses.Add(new vCardDeliveryAddress
                 {
-                    AddressType = AdrTypeToVAdressAddressTypes(address.Type),
+                    AddressType = AddressTypeToVAddressTypes(address.Type),
                     Street = address.Street,
                     City = address.City,
                     PostalCode = address.Postcode,
@@ -278,7 +278,7 @@ namespace DalveDex.Sync.Datatypes.Contacts
             return _contactCard;
         }
 
-        private AddressType VAdressAddressTypesToAdrType(vCardDeliveryAddressTypes type)
+        private AddressType VAddressTypesToAddressType(vCardDeliveryAddressTypes type)
         {
             switch (type)
             {
@@ -340,7 +340,7 @@ namespace DalveDex.Sync.Datatypes.Contacts
             }
         }
 
-        private vCardDeliveryAddressTypes AdrTypeToVAdressAddressTypes(AddressType type)
+        private vCardDeliveryAddressTypes AddressTypeToVAddressTypes(AddressType type)
         {
             switch (type)
             {
