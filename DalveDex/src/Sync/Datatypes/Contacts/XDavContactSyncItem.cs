@@ -95,7 +95,7 @@ namespace DalveDex.Sync.Datatypes.Contacts
             var newEmail = fromContact.EMail;
             // Drops up to three server e-mail entries whatever their type, the number the client
             // slots replace. With fewer than three, Remove(null) simply returns false.
-            for(var i = 0; i < 3; ++i)
+            for(var i = 0; i < OutlookContactSyncItem.MaxPropertiesEmail; ++i)
                 EMail.Remove(EMail.FirstOrDefault());
 
             newEmail.AddRange(EMail);
@@ -105,7 +105,7 @@ namespace DalveDex.Sync.Datatypes.Contacts
             var newUrls = fromContact.Websites;
             // Only one website slot is replaced, so the first server url gives way to the client's
             // url.
-            for (var i = 0; i < 1; ++i)
+            for (var i = 0; i < OutlookContactSyncItem.MaxPropertiesUrl; ++i)
                 Websites.Remove(Websites.FirstOrDefault());
 
             newUrls.AddRange(Websites);
