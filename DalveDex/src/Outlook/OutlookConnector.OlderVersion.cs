@@ -107,14 +107,14 @@ namespace DalveDex.Outlook
                 // Loops until the contacts folder can be opened, retrying only on this error code;
                 // there is no retry limit or delay, so if that error keeps coming back this call
                 // never returns while holding _logonLock.
-                var flag = false;
+                var connected = false;
                 do
                 {
                     try
                     {
                         nameSpace.GetDefaultFolder(RedemptionOutlook.OlDefaultFolders.olFolderContacts);
 
-                        flag = true;
+                        connected = true;
                     }
                     catch (COMException e)
                     {
@@ -123,7 +123,7 @@ namespace DalveDex.Outlook
                             throw;
                         }
                     }
-                } while (!flag);
+                } while (!connected);
 
                 return app;
             }

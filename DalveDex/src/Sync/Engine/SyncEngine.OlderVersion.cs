@@ -326,8 +326,8 @@ namespace DalveDex.Sync.Engine {
 
 		private void PushEvent(SyncPair<IOutlookCalendarSyncItem> syncPair) {
 			Logger.Trace("Enter PushEvent()");
-			var tmpEvent = _xDavCalendarSyncItemFactory.CreateFromOutlook(syncPair.LocalItem);
-			var calString = tmpEvent.CalString;
+			var davEvent = _xDavCalendarSyncItemFactory.CreateFromOutlook(syncPair.LocalItem);
+			var calString = davEvent.CalString;
 
 			Logger.Debug("Pushing event:\n{0}", calString);
 			var metadata = _calDavClient.UpdateEvent(syncPair.RemoteMetadata, calString);
@@ -434,8 +434,8 @@ namespace DalveDex.Sync.Engine {
 
 		private void RemoteCreateEvent(SyncPair<IOutlookCalendarSyncItem> syncPair, DavEntry calendar) {
 			Logger.Trace("Enter RemoteCreateEvent()");
-			var tmpEvent = _xDavCalendarSyncItemFactory.CreateFromOutlook(syncPair.LocalItem);
-			var calString = tmpEvent.CalString;
+			var davEvent = _xDavCalendarSyncItemFactory.CreateFromOutlook(syncPair.LocalItem);
+			var calString = davEvent.CalString;
 			Logger.Debug("Creating event on server:\n{0}", calString);
 			var newEventMetadata = _calDavClient.AddEvent(calendar, calString);
 			syncPair.LocalItem.Href = newEventMetadata.Href;

@@ -671,13 +671,13 @@ namespace DalveDex.Sync.Engine
         private void PullContact(SyncPair<OutlookContactSyncItem> syncPair)
         {
             string vCard = _cardDavClient.FetchVCard(syncPair.RemoteMetadata);
-            vCard vCard1 = new vCard(new StringReader(vCard));
+            vCard contactCard = new vCard(new StringReader(vCard));
 
             Logger.Debug("Pulling contact:\n{0}", vCard);
 
             try
             {
-                _outlookConnector.UpdateOutlookContact(syncPair.LocalItem, new XDavContactSyncItem(vCard1, syncPair.RemoteMetadata.Href));
+                _outlookConnector.UpdateOutlookContact(syncPair.LocalItem, new XDavContactSyncItem(contactCard, syncPair.RemoteMetadata.Href));
             }
             catch (UpdateContactException e)
             {
@@ -715,13 +715,13 @@ namespace DalveDex.Sync.Engine
         private void LocalCreateContact(SyncPair<OutlookContactSyncItem> syncPair)
         {
             string vCard = _cardDavClient.FetchVCard(syncPair.RemoteMetadata);
-            vCard vCard1 = new vCard(new StringReader(vCard));
+            vCard contactCard = new vCard(new StringReader(vCard));
 
             Logger.Debug("Creating contact in Outlook:\n{0}", vCard);
 
             try
             {
-            _outlookConnector.CreateContact(new XDavContactSyncItem(vCard1, syncPair.RemoteMetadata.Href));
+            _outlookConnector.CreateContact(new XDavContactSyncItem(contactCard, syncPair.RemoteMetadata.Href));
 
             }
             catch (UpdateContactException e)

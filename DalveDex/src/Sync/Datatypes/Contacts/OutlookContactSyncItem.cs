@@ -256,10 +256,10 @@ namespace DalveDex.Sync.Datatypes.Contacts
                     {
                         // The attachment can only be saved to a file, so the bytes go through a
                         // temporary JPEG file that is deleted afterwards.
-                        string tmp = SyncUtils.GenerateTempJpegFilename();
-                        attachment.SaveAsFile(tmp);
-                        byte[] picture = File.ReadAllBytes(tmp);
-                        File.Delete(tmp);
+                        string tempFile = SyncUtils.GenerateTempJpegFilename();
+                        attachment.SaveAsFile(tempFile);
+                        byte[] picture = File.ReadAllBytes(tempFile);
+                        File.Delete(tempFile);
                         return picture;
                     }
                 }
@@ -275,10 +275,10 @@ namespace DalveDex.Sync.Datatypes.Contacts
                 }
                 // AddPicture takes a file path, so the bytes are first written to a temporary
                 // file.
-                string tmp1 = SyncUtils.GenerateTempJpegFilename();
-                File.WriteAllBytes(tmp1, value);
-                _contactItem.AddPicture(tmp1);
-                File.Delete(tmp1);
+                string tempFile = SyncUtils.GenerateTempJpegFilename();
+                File.WriteAllBytes(tempFile, value);
+                _contactItem.AddPicture(tempFile);
+                File.Delete(tempFile);
             }
         }
 
