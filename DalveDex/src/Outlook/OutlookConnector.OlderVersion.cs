@@ -8,7 +8,7 @@ using System.Collections.Generic;
 using System.Linq;
 using System.Runtime.InteropServices;
 using System.Threading;
-using RedemptionOutlook = Microsoft.Office.Interop.Outlook;
+using OutlookInterop = Microsoft.Office.Interop.Outlook;
 
 namespace DalveDex.Outlook
 {
@@ -30,9 +30,9 @@ namespace DalveDex.Outlook
 
         #region Fields
 
-        private RedemptionOutlook.MAPIFolder _contactFolder;
-        private RedemptionOutlook.MAPIFolder _calendarFolder;
-        private RedemptionOutlook.NavigationGroup _calendarGroup;
+        private OutlookInterop.MAPIFolder _contactFolder;
+        private OutlookInterop.MAPIFolder _calendarFolder;
+        private OutlookInterop.NavigationGroup _calendarGroup;
         private readonly object _logonLock;
         private RDOSession _session;
         private IOutlookContactSyncItemFactory _contactSyncItemFactory;
@@ -64,14 +64,14 @@ namespace DalveDex.Outlook
 
         #endregion
 
-        private RedemptionOutlook.Application CreateApplication()
+        private OutlookInterop.Application CreateApplication()
         {
             var tries = 0;
             while (true)
                 try
                 {
                     tries++;
-                    return new RedemptionOutlook.Application();
+                    return new OutlookInterop.Application();
                 }
                 catch (COMException e)
                 {
@@ -95,7 +95,7 @@ namespace DalveDex.Outlook
                 }
         }
 
-        private RedemptionOutlook.Application GetOutlookApplication()
+        private OutlookInterop.Application GetOutlookApplication()
         {
             // The lock serialises Outlook start-up and the namespace check between threads; each
             // call creates a new Application object under it.
@@ -112,7 +112,7 @@ namespace DalveDex.Outlook
                 {
                     try
                     {
-                        nameSpace.GetDefaultFolder(RedemptionOutlook.OlDefaultFolders.olFolderContacts);
+                        nameSpace.GetDefaultFolder(OutlookInterop.OlDefaultFolders.olFolderContacts);
 
                         connected = true;
                     }
@@ -169,7 +169,7 @@ namespace DalveDex.Outlook
         {
             // Only the top-level folder named OldFolderName in the PST store is deleted, together
             // with everything it contains.
-            var folder = GetStore().GetRootFolder().Folders.Cast<RedemptionOutlook.MAPIFolder>().FirstOrDefault(f => f.Name == OldFolderName);
+            var folder = GetStore().GetRootFolder().Folders.Cast<OutlookInterop.MAPIFolder>().FirstOrDefault(f => f.Name == OldFolderName);
             if (folder != null)
             {
                 Logger.Debug("Deleting folder of old software");
@@ -177,29 +177,29 @@ namespace DalveDex.Outlook
             }
         }
 
-        private RedemptionOutlook.MAPIFolder CreateContactFolder()
+        private OutlookInterop.MAPIFolder CreateContactFolder()
         {
             Logger.Debug("Creating contact folder");
 
             GetOutlookApplication();
 
             var contactFolder =
-                GetStore().GetRootFolder().Folders.Add(ContactFolderName, RedemptionOutlook.OlDefaultFolders.olFolderContacts);
-            contactFolder.UserDefinedProperties.Add(IsDalveDexAddressbookUserProperty, RedemptionOutlook.OlUserPropertyType.olYesNo);
+                GetStore().GetRootFolder().Folders.Add(ContactFolderName, OutlookInterop.OlDefaultFolders.olFolderContacts);
+            contactFolder.UserDefinedProperties.Add(IsDalveDexAddressbookUserProperty, OutlookInterop.OlUserPropertyType.olYesNo);
 
             return contactFolder;
         }
 
-        private RedemptionOutlook.MAPIFolder CreateCalendarFolder(RedemptionOutlook.NavigationGroup calendarGroup, string folderName, string calendarId)
+        private OutlookInterop.MAPIFolder CreateCalendarFolder(OutlookInterop.NavigationGroup calendarGroup, string folderName, string calendarId)
         {
             Logger.Debug("Creating calendar folder {0}", folderName);
 
             GetOutlookApplication();
 
             var calendarFolder =
-                GetStore().GetRootFolder().Folders.Add(folderName, RedemptionOutlook.OlDefaultFolders.olFolderCalendar);
-            calendarFolder.UserDefinedProperties.Add(calendarId, RedemptionOutlook.OlUserPropertyType.olYesNo);
-            calendarFolder.UserDefinedProperties.Add(IsDalveDexCalendarUserProperty, RedemptionOutlook.OlUserPropertyType.olYesNo);
+                GetStore().GetRootFolder().Folders.Add(folderName, OutlookInterop.OlDefaultFolders.olFolderCalendar);
+            calendarFolder.UserDefinedProperties.Add(calendarId, OutlookInterop.OlUserPropertyType.olYesNo);
+            calendarFolder.UserDefinedProperties.Add(IsDalveDexCalendarUserProperty, OutlookInterop.OlUserPropertyType.olYesNo);
             // Without a calendar group the folder stays ungrouped.
             calendarGroup?.NavigationFolders.Add(calendarFolder);
 
@@ -216,7 +216,7 @@ namespace DalveDex.Outlook
             // were created.
             // The folders are listed before any is deleted, so a deletion shifts no folder past the
             // loop.
-            foreach (RedemptionOutlook.MAPIFolder folder in GetStore(IsDalveDexCalendarUserProperty).GetRootFolder().Folders.Cast<RedemptionOutlook.MAPIFolder>().ToList())
+            foreach (OutlookInterop.MAPIFolder folder in GetStore(IsDalveDexCalendarUserProperty).GetRootFolder().Folders.Cast<OutlookInterop.MAPIFolder>().ToList())
             {
                 Logger.Trace("Inspecting folder {0}", string.Copy(folder.Name ?? ""));
 
@@ -236,13 +236,13 @@ namespace DalveDex.Outlook
             Logger.Trace("Leave FindAndRemoveDeletedCalendars()");
         }
 
-        private RedemptionOutlook.NavigationGroup CreateCalendarGroup()
+        private OutlookInterop.NavigationGroup CreateCalendarGroup()
         {
             Logger.Debug("Creating calendar group");
 
             return
                 (GetOutlookApplication().ActiveExplorer().NavigationPane.Modules.GetNavigationModule(
-                     RedemptionOutlook.OlNavigationModuleType.olModuleCalendar) as RedemptionOutlook.CalendarModule).NavigationGroups.Create(CalendarGroupName);
+                     OutlookInterop.OlNavigationModuleType.olModuleCalendar) as OutlookInterop.CalendarModule).NavigationGroups.Create(CalendarGroupName);
         }
 
         private void CreateExplorerView()
@@ -250,7 +250,7 @@ namespace DalveDex.Outlook
             Logger.Debug("Creating explorer view");
 
             var explorersObject = GetOutlookApplication().Explorers;
-            var folder = GetOutlookApplication().GetNamespace(OutlookNamespace).GetDefaultFolder(RedemptionOutlook.OlDefaultFolders.olFolderInbox);
+            var folder = GetOutlookApplication().GetNamespace(OutlookNamespace).GetDefaultFolder(OutlookInterop.OlDefaultFolders.olFolderInbox);
 
             // Retries Explorers.Add as long as it fails with this one error code, sleeping 500 ms
             // after every attempt, including the last successful one, with no retry limit.
@@ -260,7 +260,7 @@ namespace DalveDex.Outlook
                 retry = false;
                 try
                 {
-                    explorersObject.Add(folder, RedemptionOutlook.OlFolderDisplayMode.olFolderDisplayNormal);
+                    explorersObject.Add(folder, OutlookInterop.OlFolderDisplayMode.olFolderDisplayNormal);
                 }
                 catch (COMException e)
                 {
@@ -290,7 +290,7 @@ namespace DalveDex.Outlook
             }
         }
 
-        private RedemptionOutlook.NavigationGroup GetCalendarGroup()
+        private OutlookInterop.NavigationGroup GetCalendarGroup()
         {
             // NavigationPane needs an explorer window, so one is opened on the inbox when Outlook
             // runs without a visible window.
@@ -300,7 +300,7 @@ namespace DalveDex.Outlook
             }
             return
                 (GetOutlookApplication().ActiveExplorer().NavigationPane.Modules.GetNavigationModule(
-                     RedemptionOutlook.OlNavigationModuleType.olModuleCalendar) as RedemptionOutlook.CalendarModule).NavigationGroups.Cast<RedemptionOutlook.NavigationGroup>
+                     OutlookInterop.OlNavigationModuleType.olModuleCalendar) as OutlookInterop.CalendarModule).NavigationGroups.Cast<OutlookInterop.NavigationGroup>
                     ().
                     FirstOrDefault(group => group.Name == CalendarGroupName || LegacyCalendarGroupNames.Contains(group.Name));
         }
@@ -313,7 +313,7 @@ namespace DalveDex.Outlook
             {
                 try
                 {
-                    RedemptionOutlook.NavigationGroup group = null;
+                    OutlookInterop.NavigationGroup group = null;
                     try
                     {
                         group = GetCalendarGroup();
@@ -333,7 +333,7 @@ namespace DalveDex.Outlook
                     {
                         var module =
                             GetOutlookApplication().ActiveExplorer().NavigationPane.Modules.GetNavigationModule(
-                                 RedemptionOutlook.OlNavigationModuleType.olModuleCalendar) as RedemptionOutlook.CalendarModule;
+                                 OutlookInterop.OlNavigationModuleType.olModuleCalendar) as OutlookInterop.CalendarModule;
 
                         // deleting the contained calenders in the calender group can sometimes fai on Outlook 2007
                         // this happens especially when the calender group contain multiple navigation folders
@@ -375,11 +375,11 @@ namespace DalveDex.Outlook
             Logger.Debug("Deleting address book");
 
             foreach (
-                RedemptionOutlook.MAPIFolder folder in GetStore().GetRootFolder().Folders)
+                OutlookInterop.MAPIFolder folder in GetStore().GetRootFolder().Folders)
             {
                 // Matches by name and item type only, not by the user property, and deletes just
                 // the first match.
-                if (folder.Name == ContactFolderName && folder.DefaultItemType == RedemptionOutlook.OlItemType.olContactItem)
+                if (folder.Name == ContactFolderName && folder.DefaultItemType == OutlookInterop.OlItemType.olContactItem)
                 {
                     folder.Name = RemovePrefix + folder.Name; //https://sourceforge.net/p/redemption/bugs/1680/
                     Thread.Sleep(200);
@@ -404,12 +404,12 @@ namespace DalveDex.Outlook
 
             Logger.Debug("Fetching calendar items from Outlook folder {0}", calendarName);
 
-            foreach (RedemptionOutlook.MAPIFolder folder in GetStore(calendarId).GetRootFolder().Folders)
+            foreach (OutlookInterop.MAPIFolder folder in GetStore(calendarId).GetRootFolder().Folders)
             {
                 // A calendar folder is recognised by a user property named after its calendarId,
                 // not by its display name, so renaming it in the client does not break the link.
                 if (folder.UserDefinedProperties.Find(calendarId) != null &&
-                    folder.DefaultItemType == RedemptionOutlook.OlItemType.olAppointmentItem)
+                    folder.DefaultItemType == OutlookInterop.OlItemType.olAppointmentItem)
                 {
                     try
                     {
@@ -461,15 +461,15 @@ namespace DalveDex.Outlook
 
         private void ShowOutlook()
         {
-            GetOutlookApplication().GetNamespace(OutlookNamespace).Session.GetDefaultFolder(RedemptionOutlook.OlDefaultFolders.olFolderInbox).Display();
+            GetOutlookApplication().GetNamespace(OutlookNamespace).Session.GetDefaultFolder(OutlookInterop.OlDefaultFolders.olFolderInbox).Display();
         }
 
-        private IList<RedemptionOutlook.AppointmentItem> GetAppointmentItemsFromFolder(RedemptionOutlook.MAPIFolder folder)
+        private IList<OutlookInterop.AppointmentItem> GetAppointmentItemsFromFolder(OutlookInterop.MAPIFolder folder)
         {
             return
                 (from object o in folder.Items
-                 where o is RedemptionOutlook.AppointmentItem
-                 select (RedemptionOutlook.AppointmentItem)o).ToList<RedemptionOutlook.AppointmentItem>();
+                 where o is OutlookInterop.AppointmentItem
+                 select (OutlookInterop.AppointmentItem)o).ToList<OutlookInterop.AppointmentItem>();
         }
 
         private bool IsOutlook2007()
@@ -485,12 +485,12 @@ namespace DalveDex.Outlook
             Logger.Trace("Iterating Outlook folders");
             // Mirrors the calendar lookup: the address book is found by its user-defined property,
             // and its name is reset to ContactFolderName below.
-            foreach (RedemptionOutlook.MAPIFolder folder in GetStore(IsDalveDexAddressbookUserProperty).GetRootFolder().Folders)
+            foreach (OutlookInterop.MAPIFolder folder in GetStore(IsDalveDexAddressbookUserProperty).GetRootFolder().Folders)
             {
                 Logger.Trace("Checking folder {0}", string.Copy(folder.Name ?? ""));
 
                 if (folder.UserDefinedProperties.Find(IsDalveDexAddressbookUserProperty) != null &&
-                    folder.DefaultItemType == RedemptionOutlook.OlItemType.olContactItem)
+                    folder.DefaultItemType == OutlookInterop.OlItemType.olContactItem)
                 {
                     Logger.Trace("Found contact folder");
 
@@ -500,8 +500,8 @@ namespace DalveDex.Outlook
                     FirstContactSync = false;
 
                     Logger.Trace("Retrieving contacts from folder");
-                    return _contactFolder.Items.Cast<object>().Where(contactItem => contactItem is RedemptionOutlook.ContactItem).Select(
-                            contactItem => _contactSyncItemFactory.Create((RedemptionOutlook.ContactItem) contactItem)).ToList();
+                    return _contactFolder.Items.Cast<object>().Where(contactItem => contactItem is OutlookInterop.ContactItem).Select(
+                            contactItem => _contactSyncItemFactory.Create((OutlookInterop.ContactItem) contactItem)).ToList();
                 }
             }
 
@@ -512,8 +512,8 @@ namespace DalveDex.Outlook
             FirstContactSync = true;
 
             Logger.Trace("Retrieving contacts from newly created folder");
-            return _contactFolder.Items.Cast<object>().Where(contactItem => contactItem is RedemptionOutlook.ContactItem).
-                    Select(contactItem => _contactSyncItemFactory.Create((RedemptionOutlook.ContactItem) contactItem)).ToList();
+            return _contactFolder.Items.Cast<object>().Where(contactItem => contactItem is OutlookInterop.ContactItem).
+                    Select(contactItem => _contactSyncItemFactory.Create((OutlookInterop.ContactItem) contactItem)).ToList();
         }
 
         public void CreateEvent(IXDavCalendarSyncItem davCalEvent)
@@ -571,8 +571,8 @@ namespace DalveDex.Outlook
 
             try
             {
-                RedemptionOutlook.ContactItem outlookItem =
-                    GetOutlookApplication().CreateItem(RedemptionOutlook.OlItemType.olContactItem);
+                OutlookInterop.ContactItem outlookItem =
+                    GetOutlookApplication().CreateItem(OutlookInterop.OlItemType.olContactItem);
 
                 // The item is created in the default contacts folder and then moved; the factory
                 // wraps the moved copy returned by Move, not the original.
@@ -693,14 +693,14 @@ namespace DalveDex.Outlook
         /// </summary>
         /// <param name="userDefinedProperty">the userproperty to search for, default is null</param>
         /// <returns>the Store to be used</returns>
-        private RedemptionOutlook.Store GetStore(string userDefinedProperty = null)
+        private OutlookInterop.Store GetStore(string userDefinedProperty = null)
         {
             if (userDefinedProperty != null)
             {
                 // The default store is returned as soon as any root folder carries the property;
                 // otherwise the configured PST file is used, which may create it.
-                RedemptionOutlook.Store store = GetOutlookApplication().GetNamespace(OutlookNamespace).DefaultStore;
-                foreach (RedemptionOutlook.MAPIFolder folder in store.GetRootFolder().Folders)
+                OutlookInterop.Store store = GetOutlookApplication().GetNamespace(OutlookNamespace).DefaultStore;
+                foreach (OutlookInterop.MAPIFolder folder in store.GetRootFolder().Folders)
                 {
                     if (folder.UserDefinedProperties.Find(userDefinedProperty) != null)
                     {
