@@ -654,8 +654,7 @@ namespace DalveDex.Outlook
         public void CreateEvent(IXDavCalendarSyncItem davCalEvent)
         {
             Logger.Debug("Creating Outlook event from DAV event with href {0}", davCalEvent.Href);
-            var calEvent = new OutlookCalendarSyncItem(davCalEvent, GetOutlookApplication(), _calendarFolder);
-            calEvent.SaveChangesToOutlook();
+            new OutlookCalendarSyncItem(davCalEvent, GetOutlookApplication(), _calendarFolder).SaveChangesToOutlook();
         }
 
         public void DeleteEvent(IOutlookCalendarSyncItem calEvent)

@@ -740,8 +740,7 @@ namespace DalveDex.Sync.Engine
 
             try
             {
-                var calItem = _xDavCalendarSyncItemFactory.CreateFromCalDav(vCalendar, syncPair.RemoteMetadata.Href);
-                _outlookConnector.CreateEvent(calItem);
+                _outlookConnector.CreateEvent(_xDavCalendarSyncItemFactory.CreateFromCalDav(vCalendar, syncPair.RemoteMetadata.Href));
             }
             catch (ImportCalendarFileException e)
             {
@@ -931,8 +930,7 @@ namespace DalveDex.Sync.Engine
                     var match = Regex.Match(otherCal.DisplayName, @"\(\d+\)$");
                     if (!match.Success) continue; // cal is fine as it has no ending (n)
                     // A suffix too long for int fails TryParse and is ignored.
-                    var isInt = int.TryParse(Regex.Match(match.Value, @"\d+").Value, out int i);
-                    if (!isInt) continue; // cal has a non-int (n) at the end
+                    if (!int.TryParse(Regex.Match(match.Value, @"\d+").Value, out int i)) continue; // cal has a non-int (n) at the end
                     if (i > count) count = i; // highest number wins
                 }
 
