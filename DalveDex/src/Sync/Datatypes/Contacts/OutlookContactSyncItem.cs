@@ -136,11 +136,11 @@ namespace DalveDex.Sync.Datatypes.Contacts
             // Websites
             if (_contactItem.WebPage != null)
             {
-                // Without a stored WebsiteType property the page is taken as type 1; otherwise the
-                // stored value is cast to WebsiteType.
-                var type = (WebsiteType) (_contactItem.UserProperties.Find(WebsiteTypeProperty) == null
-                    ? 1
-                    : (int) (WebsiteType) _contactItem.UserProperties.Find(WebsiteTypeProperty).Value);
+                // Without a stored WebsiteType property the page is taken as a home page; otherwise
+                // the stored value is cast to WebsiteType.
+                var type = _contactItem.UserProperties.Find(WebsiteTypeProperty) == null
+                    ? WebsiteType.Home
+                    : (WebsiteType) _contactItem.UserProperties.Find(WebsiteTypeProperty).Value;
                 Websites.Add(new Website(type, _contactItem.WebPage));
             }
 
